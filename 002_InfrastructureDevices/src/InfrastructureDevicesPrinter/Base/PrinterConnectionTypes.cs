@@ -1,0 +1,10 @@
+namespace Infrastructure.Devices.Printer.Base
+{
+    public enum PrinterConnectionTypes
+    {
+        None = 0,
+        Bluetooth,
+        Network,
+        Font
+    }
+}

@@ -1,0 +1,30 @@
+using Android.Content;
+using Infrastructure.Devices.Printer.Base;
+using System;
+using System.Threading.Tasks;
+
+namespace Infrastructure.Devices.Printer.EpsonEpos.Bluetooth
+{
+    public class Printer : EposPrinter
+    {
+        public override PrinterConnectionTypes ConnectionType => PrinterConnectionTypes.BLUETOOTH;
+
+        public Printer(Context context, PrinterModels printerModel, PrinterLanguages printerLanguages) : base(context, printerModel, printerLanguages)
+        {
+        }
+
+        public override Task<bool> Connect(string connectionString)
+        {
+            base.Connect(connectionString);
+            try
+            {
+                printer.Connect("BT:" + connectionString, -2);
+                return Task.FromResult(true);
+            }
+            catch (Exception)
+            {
+                return Task.FromResult(false);
+            }
+        }
+    }
+}
