@@ -4,7 +4,13 @@ namespace Infrastructure.Devices.Printer.Base
     {
         None = 0,
         Bluetooth,
+        BLUETOOTH = Bluetooth,
         Network,
-        Font
+        Ethernet = Network,
+        ETHERNET = Network,
+        Internet = Network,
+        Font,
+        PED = Font,
+        Altapay = Font
     }
 }

@@ -58,6 +58,7 @@ namespace Domain.DataModel.AppShell.NavObjects
     public enum SessionResponse
     {
         Success,
+        Open = Success,
         StartingSessionUnsuccessful,
         FinishSessionUnsuccessful,
         SessionAlreadyStarted,
@@ -117,7 +118,9 @@ namespace Domain.DataModel.AppShell.NavObjects
     public enum AuthorizationStatus
     {
         Approved,
+        Success = Approved,
         Declined,
+        Failure = Declined,
         Cancelled,
         UserRejected,
         None

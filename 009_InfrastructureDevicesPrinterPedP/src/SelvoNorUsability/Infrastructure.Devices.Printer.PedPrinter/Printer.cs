@@ -7,7 +7,6 @@ using Infrastructure.Devices.Printer.Base.Utils;
 using LSPay.Domain.EFT;
 using LSPay.Domain.ExternalAccessoryManagement;
 using LSRetail.Omni.Domain.DataModel.Base;
-using LSRetail.Omni.Domain.DataModel.Base.BOProperties;
 using LSRetail.Omni.Domain.DataModel.Base.Printer;
 using ZXing;
 

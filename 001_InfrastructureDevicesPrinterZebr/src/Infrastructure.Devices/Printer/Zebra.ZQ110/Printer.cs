@@ -9,8 +9,8 @@ using Infrastructure.Devices.Printer.Base;
 using Com.Zebra.Zq110;
 using Android;
 using Infrastructure.Devices.Printer.Base.Utils;
-using MelriVik.Omni.Domain.DataModel.Base;
-using MelriVik.Omni.Domain.DataModel.Base.Printer;
+using LSRetail.Omni.Domain.DataModel.Base;
+using LSRetail.Omni.Domain.DataModel.Base.Printer;
 
 namespace Infrastructure.Devices.Printer.ZQ110
 {

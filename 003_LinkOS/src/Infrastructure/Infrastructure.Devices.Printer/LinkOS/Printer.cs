@@ -5,7 +5,7 @@ using System.Threading.Tasks;
 using Android.Bluetooth;
 using Zebra.Sdk.Printer;
 using Infrastructure.Devices.Printer.Base;
-using MelriVik.Omni.Domain.DataModel.Base.Printer;
+using LSRetail.Omni.Domain.DataModel.Base.Printer;
 using Zebra.Sdk.Comm;
 using Infrastructure.Devices.Printer.Base.Utils;
 using Zebra.Sdk.Graphics;

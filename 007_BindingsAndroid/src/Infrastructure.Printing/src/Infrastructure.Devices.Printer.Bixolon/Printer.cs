@@ -7,8 +7,8 @@ using Android.OS;
 using Com.Bixolon.Printer;
 using Infrastructure.Devices.Printer.Base;
 using Infrastructure.Devices.Printer.Base.Utils;
-using MelriVik.Omni.Domain.DataModel.Base;
-using MelriVik.Omni.Domain.DataModel.Base.Printer;
+using LSRetail.Omni.Domain.DataModel.Base;
+using LSRetail.Omni.Domain.DataModel.Base.Printer;
 using BixlonApp = Android.App.Application;
 
 namespace Infrastructure.Devices.Printer.Bixolon

@@ -6,7 +6,7 @@ using Android.Graphics;
 using Com.Epson.Epos2;
 using Com.Epson.Epos2.Printer;
 using Infrastructure.Devices.Printer.Base;
-using MelriVik.Omni.Domain.DataModel.Base.Printer;
+using LSRetail.Omni.Domain.DataModel.Base.Printer;
 
 namespace Infrastructure.Devices.Printer.EpsonEpos
 {

@@ -19,8 +19,8 @@ using AndroidX.AppCompat.Content.Res;
 using Android.Graphics.Drawables;
 using static Android.App.AlertDialog;
 using SytaNia.Activities.WebViewActivity;
-using MelriVik.Omni.Domain.DataModel.Base.Log;
-using MelriVik.Omni.Infrastructure.Data.SQLite.DB;
+using LSRetail.Omni.Domain.DataModel.Base.Log;
+using LSRetail.Omni.Infrastructure.Data.SQLite.DB;
 
 namespace SytaNia.Activities.Settings
 {

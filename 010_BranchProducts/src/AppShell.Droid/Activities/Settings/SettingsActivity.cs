@@ -4,7 +4,7 @@ using Android.OS;
 using AndroidX.Fragment.App;
 using Android.Content.PM;
 using SytaNia.Utils;
-using MelriVik.Omni.Infrastructure.Data.SQLite.DB;
+using LSRetail.Omni.Infrastructure.Data.SQLite.DB;
 
 namespace SytaNia.Activities.Settings
 {

@@ -7,7 +7,7 @@ using SytaNia.Activities.Base;
 using AndroidX.Core.Content;
 using Android.Content;
 using SytaNia.Resources.values;
-using MelriVik.Omni.Domain.DataModel.Base.Log;
+using LSRetail.Omni.Domain.DataModel.Base.Log;
 using Android.App;
 using Android.Content.PM;
 

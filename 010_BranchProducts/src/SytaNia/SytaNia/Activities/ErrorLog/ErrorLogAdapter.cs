@@ -5,7 +5,7 @@ using AndroidX.RecyclerView.Widget;
 using Android.Widget;
 using SytaNia.Resources.values;
 using SytaNia.Utils.PreferenceUtils;
-using MelriVik.Omni.Domain.DataModel.Base.Log;
+using LSRetail.Omni.Domain.DataModel.Base.Log;
 using View = Android.Views.View;
 
 namespace SytaNia.Activities.ErrorLog

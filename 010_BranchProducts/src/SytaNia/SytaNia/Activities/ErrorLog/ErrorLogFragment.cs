@@ -8,15 +8,15 @@ using System.Text;
 using SytaNia.Dialogs;
 using AndroidX.Fragment.App;
 using System;
-using MelriVik.Omni.Infrastructure.Data.SQLite.DB;
-using MelriVik.Omni.Infrastructure.Data.SQLite.Logs;
+using LSRetail.Omni.Infrastructure.Data.SQLite.DB;
+using LSRetail.Omni.Infrastructure.Data.SQLite.Logs;
 using Java.IO;
 using Java.Nio.Channels;
 using System.Collections.Generic;
 using System.IO;
 using AndroidX.RecyclerView.Widget;
 using Android.Net;
-using MelriVik.Omni.Domain.DataModel.Base.Log;
+using LSRetail.Omni.Domain.DataModel.Base.Log;
 using AndroidX.Core.Content;
 using SytaNia.Utils.PreferenceUtils;
 
