@@ -47,6 +47,7 @@ namespace AndroidHost
             lock (receivers) receivers.Clear();
             InstalledApps.Clear();
             Crashes.Clear();
+            ZXing.Mobile.MobileBarcodeScanner.InFrontOfCamera = null;
             ResetRecords();
         }
 

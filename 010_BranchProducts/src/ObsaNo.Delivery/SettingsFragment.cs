@@ -25,7 +25,6 @@ using DataModels = LSPay.Domain.ExternalAccessoryManagement;
 using Xamarin.Essentials;
 using Fragment = AndroidX.Fragment.App.Fragment;
 using LSPay.Factory.Droid;
-using LSRetail.Omni.Domain.Services.Base;
 using Environment = System.Environment;
 using Java.IO;
 using Java.Lang;
@@ -463,7 +462,7 @@ namespace SytaNia.Activities.Settings
 
             XmlSerializer serializer = new XmlSerializer(typeof(SettingsConfig));
             var paymentService = PaymentService.GetPaymentService();
-            var settings = paymentService.GetPaymentProviderSettings();
+            var settings = paymentService.GetPaymentProviderSettings() ?? new System.Collections.Generic.List<Setting>();
 
             SettingsConfig config = new SettingsConfig()
             {
@@ -509,7 +508,7 @@ namespace SytaNia.Activities.Settings
 
             var sendIntent = new Intent(Intent.ActionSend);
             var file = new Java.IO.File(path);
-            var uri = FileProvider.GetUriForFile(Activity, "com.lsretail.appshell", file);
+            var uri = FileProvider.GetUriForFile(Activity, "com.melrivik.appshell", file);
             sendIntent.PutExtra(Intent.ExtraSubject, "POS App Config");
             sendIntent.PutExtra(Intent.ExtraStream, uri);
             sendIntent.SetType("message/rfc822");

@@ -13,12 +13,10 @@ using SytaNia.Utils;
 using static Android.Text.TextUtils;
 using Android.Text;
 using Java.Lang;
-using SytaNia.Activities.TestBench;
 using Google.Android.Material.TextField;
 using AndroidX.AppCompat.Content.Res;
 using Android.Graphics.Drawables;
 using static Android.App.AlertDialog;
-using SytaNia.Activities.WebViewActivity;
 using LSRetail.Omni.Domain.DataModel.Base.Log;
 using LSRetail.Omni.Infrastructure.Data.SQLite.DB;
 

@@ -22,8 +22,6 @@ using LSPay.Domain.EFT;
 using LSPay.Domain.ExternalAccessoryManagement;
 using LSPay.Factory.Droid;
 using LSRetail.Omni.Domain.DataModel.Base.Log;
-using LSRetail.Omni.Domain.DataModel.Base.Utils.ExtensionHandling;
-using LSRetail.Omni.Domain.DataModel.Base.Utils;
 using LSRetail.Omni.Domain.Services.Base.Logs;
 using LSRetail.Omni.GUIExtensions.Android.Widget.Central;
 using LSRetail.Omni.Infrastructure.Data.SQLite.DB;

@@ -6,7 +6,6 @@ using Android.Graphics;
 using SytaNia.Activities.Base;
 using AndroidX.Core.Content;
 using Android.Content;
-using SytaNia.Resources.values;
 using LSRetail.Omni.Domain.DataModel.Base.Log;
 using Android.App;
 using Android.Content.PM;

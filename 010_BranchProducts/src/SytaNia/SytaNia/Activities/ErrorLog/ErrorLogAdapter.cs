@@ -3,8 +3,7 @@ using System.Collections.Generic;
 using Android.Views;
 using AndroidX.RecyclerView.Widget;
 using Android.Widget;
-using SytaNia.Resources.values;
-using SytaNia.Utils.PreferenceUtils;
+using SytaNia.Utils;
 using LSRetail.Omni.Domain.DataModel.Base.Log;
 using View = Android.Views.View;
 

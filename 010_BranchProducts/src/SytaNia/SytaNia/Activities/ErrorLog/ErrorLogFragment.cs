@@ -1,6 +1,5 @@
 using Android.Content;
 using AndroidX.AppCompat.App;
-using SytaNia.Resources.values;
 using Android.Views;
 using Android.OS;
 using AndroidX.AppCompat.Widget;
@@ -18,7 +17,7 @@ using AndroidX.RecyclerView.Widget;
 using Android.Net;
 using LSRetail.Omni.Domain.DataModel.Base.Log;
 using AndroidX.Core.Content;
-using SytaNia.Utils.PreferenceUtils;
+using SytaNia.Utils;
 
 namespace SytaNia.Activities.ErrorLog
 {

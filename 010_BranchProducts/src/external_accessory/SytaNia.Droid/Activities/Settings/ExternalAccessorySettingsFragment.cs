@@ -21,8 +21,6 @@ using LSRetail.Omni.Domain.DataModel.Base.Printer;
 using Xamarin.Essentials;
 using Infrastructure.Devices.Printer.Base;
 using System.Net;
-using LSRetail.Omni.Domain.Data.DTO.Hardware;
-using LSRetail.Omni.Domain.Services.Base;
 
 namespace SytaNia.Activities.Settings
 {
@@ -169,10 +167,12 @@ namespace SytaNia.Activities.Settings
             register = view.FindViewById<Button>(Resource.Id.register);
             unregister = view.FindViewById<Button>(Resource.Id.unregister);
             testConnection = view.FindViewById<Button>(Resource.Id.testConnection);
+            testPrint = view.FindViewById<Button>(Resource.Id.testPrint);
 
             register.SetOnClickListener(this);
             unregister.SetOnClickListener(this);
             testConnection.SetOnClickListener(this);
+            testPrint.SetOnClickListener(this);
 
             useEncryption.SetOnCheckedChangeListener(this);
 
