@@ -11,6 +11,7 @@ using Android;
 using Infrastructure.Devices.Printer.Base.Utils;
 using LSRetail.Omni.Domain.DataModel.Base;
 using LSRetail.Omni.Domain.DataModel.Base.Printer;
+using Environment = System.Environment;
 
 namespace Infrastructure.Devices.Printer.ZQ110
 {

@@ -10,6 +10,7 @@ using Infrastructure.Devices.Printer.Base.Utils;
 using LSRetail.Omni.Domain.DataModel.Base;
 using LSRetail.Omni.Domain.DataModel.Base.Printer;
 using BixlonApp = Android.App.Application;
+using Environment = System.Environment;
 
 namespace Infrastructure.Devices.Printer.Bixolon
 {
