@@ -34,17 +34,7 @@ namespace Com.Bixolon.Printer
             Answer(1, 0);
         }
 
-        public void GetStatus()
-        {
-            if (device == null)
-            {
-                Answer(13, 0);
-            }
-            else
-            {
-                Answer(2, 2);
-            }
-        }
+        public void GetStatus() => Answer(device == null ? 13 : 2, 2);
 
         public void PrintText(string text, int alignment, int attribute, int size, bool getResponse) =>
             Print((size == 17 ? "TEXT(double) " : "TEXT ") + text.TrimEnd('\r', '\n'), getResponse);

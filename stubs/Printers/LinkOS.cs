@@ -63,16 +63,16 @@ namespace Zebra.Sdk.Comm
             string symbology = null;
             string lastText = null;
             int module = 2;
-            foreach (var command in label.Split('^'))
+            foreach (var command in label.Split('^', StringSplitOptions.RemoveEmptyEntries))
             {
-                var data = command.Length < 2 ? "" : command.Substring(2);
+                var data = command.Substring(2);
                 if (command.StartsWith("BY"))
                 {
                     module = int.Parse(data.Split(',')[0]);
                 }
-                else if (command.Length >= 2 && symbologies.ContainsKey(command.Substring(0, 2)))
+                else if (symbologies.TryGetValue(command.Substring(0, 2), out var found))
                 {
-                    symbology = symbologies[command.Substring(0, 2)];
+                    symbology = found;
                 }
                 else if (command.StartsWith("FD") && symbology != null)
                 {
