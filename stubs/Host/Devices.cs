@@ -36,6 +36,8 @@ namespace AndroidHost
         public static bool HasBluetoothAdapter { get; set; } = true;
         public static bool BluetoothEnabled { get; set; } = true;
         public static IReadOnlyList<Device> Paired => paired;
+        public static IReadOnlyList<Device> Networked => network;
+        public static IReadOnlyList<Device> Terminals { get { lock (terminals) return terminals.Values.ToList(); } }
 
         public static Device Pair(string name, string address)
         {
