@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Android.Content;
-using Android.Media;
 using Android.Util;
 using Domain.DataModel.AppShell.NavObjects;
 using LSPay;
@@ -19,6 +18,8 @@ using Plugin.Settings.Abstractions;
 using Android.App;
 using Application = Android.App.Application;
 using AmountBreakdown = Domain.DataModel.AppShell.NavObjects.AmountBreakdown;
+using Setting = LSPay.Domain.ExternalAccessoryManagement.Setting;
+using SettingType = LSPay.Domain.ExternalAccessoryManagement.SettingType;
 using Nito.AsyncEx;
 
 namespace SytaNia
@@ -29,7 +30,7 @@ namespace SytaNia
 
         private IEAManagement eaManagement;
         private IBarcodeReaderService barcodeScanner;
-        private ILogRepository logRepository;
+        private ILogRepository logRepository = new LSRetail.Omni.Infrastructure.Data.SQLite.Logs.LogRepository();
         private TaskCompletionSource<bool> connectionTaskCompletionSource;
         private static PaymentService paymentService;
 
@@ -491,7 +492,7 @@ namespace SytaNia
         {
             // Gets intent with setting from EAM for PurchaseInitiationService
             var intent = (Intent)pis.GetPurchaseInitiationService(purchaseRequest, Application.Context.PackageName,
-                "LSOmni.AppShell.LSPayPisResponseActivity");
+                "DordaVia.AppShell.MelveDexPisResponseActivity");
             context.StartActivity(intent);
         }
 
@@ -617,7 +618,7 @@ namespace SytaNia
         private void HandlePisVoidRequest(IPIS pis, VoidRequest voidRequest)
         {
             // Gets intent with setting from EAM for VoidInitiationService
-            var intent = (Intent)pis.GetVoidInitiationService(voidRequest, Application.Context.PackageName, "LSOmni.AppShell.LSPayPisResponseActivity");
+            var intent = (Intent)pis.GetVoidInitiationService(voidRequest, Application.Context.PackageName, "DordaVia.AppShell.MelveDexPisResponseActivity");
             context.StartActivity(intent);
         }
 
@@ -724,7 +725,7 @@ namespace SytaNia
         private void HandlePisRefundRequest(IPIS pis, RefundRequest refundRequest)
         {
             // Gets intent with setting from EAM for RefundInitiationService
-            var intent = (Intent)pis.GetRefundInitiationService(refundRequest, Application.Context.PackageName, "LSOmni.AppShell.LSPayPisResponseActivity");
+            var intent = (Intent)pis.GetRefundInitiationService(refundRequest, Application.Context.PackageName, "DordaVia.AppShell.MelveDexPisResponseActivity");
             context.StartActivity(intent);
         }
 
@@ -801,7 +802,7 @@ namespace SytaNia
         private void HandlePisGetLastTransactionAsync(IPIS pis)
         {
             // Gets intent with setting from EAM for the last transaction
-            var intent = (Intent)pis.GetLastTransaction(Application.Context.PackageName, "LSOmni.AppShell.LSPayPisResponseActivity");
+            var intent = (Intent)pis.GetLastTransaction(Application.Context.PackageName, "DordaVia.AppShell.MelveDexPisResponseActivity");
             context.StartActivity(intent);
         }
 
