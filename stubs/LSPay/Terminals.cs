@@ -239,7 +239,6 @@ namespace LSPay.Droid
             CheckConnected();
             running = new CancellationTokenSource();
             ProgressUpdate?.Invoke("Present card");
-            var result = AuthorizationStatus.Approved;
             var message = "APPROVED";
             try
             {
@@ -248,29 +247,23 @@ namespace LSPay.Droid
             }
             catch (TaskCanceledException)
             {
-                result = AuthorizationStatus.Cancelled;
                 message = "CANCELLED";
             }
-            if (result == AuthorizationStatus.Approved && transactionType == TransactionType.Void && original == null)
+            running = null;
+            if (message == "APPROVED" && transactionType == TransactionType.Void && original == null)
             {
-                result = AuthorizationStatus.Declined;
                 message = "DECLINED: unknown transaction";
             }
-            else if (result == AuthorizationStatus.Approved && (amounts?.TotalAmount ?? 0) <= 0)
+            else if (message == "APPROVED" && (amounts?.TotalAmount ?? 0) <= 0)
             {
-                result = AuthorizationStatus.Declined;
                 message = "DECLINED: total must be above zero";
             }
-            running = null;
-
+            var result = message == "APPROVED" ? AuthorizationStatus.Approved : message == "CANCELLED" ? AuthorizationStatus.Cancelled : AuthorizationStatus.Declined;
             var response = Transactions.Build(transactionType, request, amounts, result, message, "SIMULATED TERMINAL",
                 int.Parse(settings.Value(RECEIPT_LINE_WIDTH)), settings.Value(USER_FIELD_ON_RECEIPT));
             if (result == AuthorizationStatus.Approved)
             {
-                if (original != null)
-                {
-                    Device.Variables.Remove("tx " + original.Ids.EFTTransactionId);
-                }
+                Device.Variables.Remove("tx " + original?.Ids.EFTTransactionId);
                 Device.Variables["tx " + response.Ids.EFTTransactionId] = JsonConvert.SerializeObject(response);
                 Device.Variables["last"] = response.Ids.EFTTransactionId;
             }
@@ -403,26 +396,26 @@ namespace LSPay.Droid
 
         public object GetPurchaseInitiationService(PurchaseRequest request, string packageName, string returnTarget)
         {
-            return Request(TransactionType.Purchase, request, packageName, returnTarget);
+            return ToPaxApp(TransactionType.Purchase, request, packageName, returnTarget);
         }
 
         public object GetRefundInitiationService(RefundRequest request, string packageName, string returnTarget)
         {
-            return Request(TransactionType.Refund, request, packageName, returnTarget);
+            return ToPaxApp(TransactionType.Refund, request, packageName, returnTarget);
         }
 
         public object GetVoidInitiationService(VoidRequest request, string packageName, string returnTarget)
         {
-            return Request(TransactionType.Void, request, packageName, returnTarget);
+            return ToPaxApp(TransactionType.Void, request, packageName, returnTarget);
         }
 
         // The PAX app answers with its last approved transaction.
         public object GetLastTransaction(string packageName, string returnTarget)
         {
-            return Request(TransactionType.Unknown, null, packageName, returnTarget);
+            return ToPaxApp(TransactionType.Unknown, null, packageName, returnTarget);
         }
 
-        private static Intent Request(TransactionType transactionType, Request request, string packageName, string returnTarget)
+        private static Intent ToPaxApp(TransactionType transactionType, Request request, string packageName, string returnTarget)
         {
             return new Intent(Package + ".PIS").SetPackage(Package)
                 .PutExtra("type", transactionType.ToString())
