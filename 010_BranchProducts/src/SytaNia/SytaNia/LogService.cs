@@ -1,6 +1,9 @@
 // The app's log service: the app's own lines as AppShell logs and the payment SDK's as MelveDex logs, kept when at or
 // above the "LogLevelLog" preference. Logging never fails the caller (e.g. before LOGTABLE exists).
 using System;
+using System.Collections.Generic;
+using System.Linq;
+using Android.Content;
 using LSPay.Domain;
 using LSRetail.Omni.Domain.DataModel.Base.Log;
 using LSRetail.Omni.Domain.Services.Base.Logs;
@@ -11,6 +14,16 @@ namespace SytaNia
 {
     public class LogService : LSRetail.Omni.Domain.Services.Base.Logs.LogService, ILogService
     {
+        // The levels the settings offer, with the names they show.
+        private static readonly Dictionary<LogLevel, int> levelNames = new Dictionary<LogLevel, int>
+        {
+            { LogLevel.Verbose, Resource.String.log_level_verbose },
+            { LogLevel.Debug, Resource.String.log_level_debug },
+            { LogLevel.AdditionalInfo, Resource.String.menu_log_additional_info },
+            { LogLevel.Information, Resource.String.menu_log_information },
+            { LogLevel.Error, Resource.String.menu_log_error }
+        };
+
         public LogService(ILogRepository repository) : base(repository)
         {
         }
@@ -19,6 +32,13 @@ namespace SytaNia
         {
             new LogService(new LogRepository()).Keep(level, LogType.AppShell, message, null);
         }
+
+        public static List<string> GetLogLevelStrings(Context context) => levelNames.Values.Select(context.GetString).ToList();
+
+        public static string GetLogLevelString(Context context, LogLevel level) => context.GetString(levelNames[level]);
+
+        public static LogLevel GetLogLevelType(Context context, string levelString) =>
+            levelNames.First(x => context.GetString(x.Value) == levelString).Key;
 
         void ILogService.Debug(string message)
         {
