@@ -60,6 +60,13 @@ static class Program
                 ZXing.Mobile.MobileBarcodeScanner.InFrontOfCamera = rest.Length == 0 ? null
                     : new ZXing.Result(words[0], null, null, words.Length > 1 ? Enum.Parse<ZXing.BarcodeFormat>(words[1]) : ZXing.BarcodeFormat.EAN_13);
                 break;
+            case "scan":
+                LSPay.Droid.SimulatedTerminal.HoldBarcode(words[0], words.Length > 1 ? Enum.Parse<LSPay.Domain.ExternalAccessoryManagement.BarcodeType>(words[1]) : LSPay.Domain.ExternalAccessoryManagement.BarcodeType.EAN13);
+                break;
+            case "payapp":
+                var request = Host.SentIntents.Last(s => s.Intent.Package == LSPay.Droid.PaxTerminal.Package).Intent;
+                Host.Deliver(LSPay.Droid.PaxApp.Answer(request, rest == "approve"));
+                break;
             case "pick":
                 Host.Reply(Host.SentIntents.Last(), Result.Ok, new Intent().SetData(Host.ContentUri("documents", rest)));
                 break;

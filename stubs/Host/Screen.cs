@@ -100,21 +100,41 @@ namespace AndroidHost
             Idle();
         }
 
-        public static void Click(string target) => Act(() =>
+        // Dialogs are modal: while one shows, the screen under it takes no touches.
+        private static void Touch(Action action) => Act(() =>
+        {
+            if (TopDialog != null) throw new InvalidOperationException("A dialog covers the screen: " + TopDialog.Message);
+            action();
+        });
+
+        // Waits until the condition holds (work the app does in the background has no end the host can see).
+        public static bool WaitFor(Func<bool> condition, int timeoutMillis = 10000)
+        {
+            var end = DateTime.UtcNow.AddMilliseconds(timeoutMillis);
+            while (!Main.Run(condition))
+            {
+                if (DateTime.UtcNow > end) return false;
+                System.Threading.Thread.Sleep(20);
+            }
+            Idle();
+            return true;
+        }
+
+        public static void Click(string target) => Touch(() =>
         {
             var view = Find(target);
             if (view is TabLayout tabs) { tabs.Select(target); return; }
             for (var v = view; v != null && !v.PerformClick(); v = v.Parent) { }
         });
 
-        public static void Type(string target, string text) => Act(() =>
+        public static void Type(string target, string text) => Touch(() =>
         {
             var field = (EditText)Find(target);
             field.RequestFocus();
             field.Text = text;
         });
 
-        public static void Select(string target, string item) => Act(() =>
+        public static void Select(string target, string item) => Touch(() =>
         {
             var spinner = (Spinner)Find(target);
             var index = spinner.Items.ToList().IndexOf(item);
@@ -130,7 +150,7 @@ namespace AndroidHost
             else Top?.OnBackPressed();
         });
 
-        public static void Menu(string title) => Act(() =>
+        public static void Menu(string title) => Touch(() =>
         {
             var menu = Top.BuildOptionsMenu();
             var item = Enumerable.Range(0, menu.Size()).Select(menu.GetItem).FirstOrDefault(i => i.TitleFormatted == title || Resources.Name("Id", i.ItemId) == title)
