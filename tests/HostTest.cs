@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using AndroidHost;
 
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
@@ -12,6 +13,10 @@ namespace SytaNia.Tests
         protected HostTest()
         {
             Host.Reset(Path.Combine(Path.GetTempPath(), "sytania-tests"));
+            // A new process: the app's statics start empty.
+            AppData.Printer = null;
+            AppData.PaymentService = null;
+            typeof(PaymentService).GetField("paymentService", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
         }
     }
 }

@@ -21,12 +21,11 @@ namespace SytaNia.Tests
     // Card payments through PaymentService as the app calls it, against the LS Pay stand-in's terminals.
     public class PaymentTests : HostTest
     {
-        private readonly PaymentService service = PaymentService.GetPaymentService(Application.Context);
+        private readonly PaymentService service;
 
         public PaymentTests()
         {
-            // The service outlives the tests: end the connection an earlier test left, as the app does on exit.
-            service.TerminateConnectionSync();
+            service = PaymentService.GetPaymentService(Application.Context);
         }
 
         private static AmountBreakdown Amount(decimal total)

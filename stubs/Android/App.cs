@@ -173,9 +173,9 @@ namespace Android.App
             Dismiss();
         }
 
-        internal virtual string Title => null;
-        internal virtual string Message => null;
-        internal virtual IEnumerable<string> Buttons => Enumerable.Empty<string>();
+        public virtual string Title => null;
+        public virtual string Message => null;
+        public virtual IEnumerable<string> Buttons => Enumerable.Empty<string>();
         internal virtual void Press(string button) { }
     }
 
@@ -197,9 +197,9 @@ namespace Android.App
         public void SetButton(string text, EventHandler<DialogClickEventArgs> handler) => SetButton(ButtonPositive, text, handler);
         public void SetButton(int whichButton, string text, EventHandler<DialogClickEventArgs> handler) => buttons[whichButton] = (text, handler);
 
-        internal override string Title => title;
-        internal override string Message => message;
-        internal override IEnumerable<string> Buttons => buttons.Values.Select(b => b.Text);
+        public override string Title => title;
+        public override string Message => message;
+        public override IEnumerable<string> Buttons => buttons.Values.Select(b => b.Text);
 
         internal override void Press(string button)
         {

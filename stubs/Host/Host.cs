@@ -35,10 +35,15 @@ namespace AndroidHost
         {
             Main.Run(() =>
             {
-                foreach (var activity in stack.ToList()) Destroy(activity);
-                stack.Clear();
-                Main.Clear();
+                foreach (var activity in stack.ToList())
+                {
+                    try { Destroy(activity); }
+                    catch (Exception e) { Crash(e); }
+                }
             });
+            // The app's own teardown finishes before the device is wiped; what it left waiting never runs.
+            Idle();
+            Main.Run(Main.Clear);
             if (newDataDir != null) dataDir = newDataDir;
             if (Directory.Exists(dataDir)) Directory.Delete(dataDir, true);
             SharedPreferences.Reset();
