@@ -162,7 +162,7 @@ namespace Android.App
 
         public void Dismiss()
         {
-            if (!IsShowing && !Host.Dialogs.Contains(this)) return;
+            if (!IsShowing) return;
             Hide();
             DismissEvent?.Invoke(this, EventArgs.Empty);
         }

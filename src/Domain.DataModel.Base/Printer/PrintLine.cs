@@ -31,37 +31,17 @@ namespace LSRetail.Omni.Domain.DataModel.Base.Printer
             return printBuffer
                 .Where(x => string.IsNullOrEmpty(hostId) || x.HostID == hostId)
                 .GroupBy(x => x.BufferIndex)
-                .Select(receipt => receipt.OrderBy(x => x.LineNo).Select(x => new PrintLine
-                {
-                    LineType = x.LineType,
-                    Text = x.Text,
-                    FontType = x.FontType,
-                    FontSize = x.FontSize,
-                    BarcodeType = x.BarcodeType,
-                    Width = x.Width,
-                    Height = x.Height,
-                    BarcodePosition = x.BarcodePosition,
-                    Base64Image = x.Bitmap
-                }).ToList())
+                .Select(receipt => receipt.OrderBy(x => x.LineNo).Cast<PrintLine>().ToList())
                 .ToList();
         }
     }
 
-    // One line of the web POS's print buffer.
-    public class NavPrintBuffer
+    // One line of the web POS's print buffer: the line, the receipt it belongs to and its place there.
+    public class NavPrintBuffer : PrintLine
     {
         public int BufferIndex { get; set; }
         public int LineNo { get; set; }
         public string HostID { get; set; }
-        public PrintLineType LineType { get; set; }
-        public string Text { get; set; }
-        public FontType FontType { get; set; }
-        public FontSize FontSize { get; set; }
-        public BarcodeSystem BarcodeType { get; set; }
-        public int Width { get; set; }
-        public int Height { get; set; }
-        public int BarcodePosition { get; set; }
-        public string Bitmap { get; set; }
     }
 
     // Printer fonts the page sets, each "font name;height;width".
