@@ -45,6 +45,7 @@ namespace LSPay.Factory.Droid
                 case ExternalAccessoryType.PAX:
                     return new LSPay.Droid.PaxTerminal();
                 case ExternalAccessoryType.NETS:
+                    return new LSPay.Droid.NetsTerminal();
                 case ExternalAccessoryType.VALITOR:
                 case ExternalAccessoryType.ADYEN_CLOUD:
                 case ExternalAccessoryType.ADYEN_LOCAL:
@@ -523,6 +524,36 @@ namespace LSPay.Droid
         private Task<TransactionResponse> NoAnswer()
         {
             throw new EAException(ErrorCode.ConnectionInterupted, $"{type}: no answer from {Address}");
+        }
+    }
+
+    // NETS registers with its terminal (pairing): once the terminal answers at its address it shows a code, confirmed
+    // at once here as on SIMULATED. The registration is kept on the host's "NETS" device.
+    public class NetsTerminal : NetworkTerminal, IPairOnTerminal
+    {
+        public NetsTerminal() : base(ExternalAccessoryType.NETS)
+        {
+        }
+
+        public event Action<string> PairingCodeCreated;
+
+        public async Task<bool> PairDeviceAsync()
+        {
+            await InitAsync();
+            var answered = status == ConnectionStatus.Connected;
+            await TerminateAsync();
+            if (answered)
+            {
+                var code = new Random().Next(100000, 1000000).ToString();
+                PairingCodeCreated?.Invoke(code);
+                Devices.Terminal("NETS").Variables["paired"] = code;
+            }
+            return answered;
+        }
+
+        public Task<bool> UnpairDeviceAsync()
+        {
+            return Task.FromResult(Devices.Terminal("NETS").Variables.Remove("paired"));
         }
     }
 
