@@ -31,14 +31,7 @@ namespace SytaNia.Tests
             "environment", "apiKey", "saleId", "connection", "keyIdentifier", "version", "register", "unregister", "testConnection"
         };
 
-        private static readonly PaymentService Payments = PaymentService.GetPaymentService();
-
-        public SettingsTests()
-        {
-            // The app's static state outlives the test (a fresh device would be a new process): no connection, no printer.
-            Payments.TerminateConnectionSync();
-            AppData.Printer = null;
-        }
+        private static PaymentService Payments => PaymentService.GetPaymentService();
 
         private static Context Context => Application.Context;
         private static string Pref(string key) => PreferenceUtils.GetString(Context, key, null);
