@@ -92,10 +92,7 @@ namespace Android.Content
         public Intent PutExtra(string name, int value) { extras.Put(name, value); return this; }
         public Intent PutExtra(string name, bool value) { extras.Put(name, value); return this; }
         public Intent PutExtra(string name, Java.Lang.Object value) { extras.Put(name, value); return this; }
-        public Intent PutExtras(Bundle values) { foreach (var key in values.KeySet()) extras.Put(key, values.Get(key)); return this; }
         public string GetStringExtra(string name) => extras.GetString(name);
-        public int GetIntExtra(string name, int defaultValue) => extras.GetInt(name, defaultValue);
-        public bool GetBooleanExtra(string name, bool defaultValue) => extras.GetBoolean(name, defaultValue);
         public Java.Lang.Object GetParcelableExtra(string name) => extras.Get(name) as Java.Lang.Object;
 
         public static Intent CreateChooser(Intent target, string title) =>

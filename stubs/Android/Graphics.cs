@@ -95,11 +95,10 @@ namespace Android.Graphics.Drawables
 namespace Android.Util
 {
     [Flags]
-    public enum Base64Flags { Default = 0, NoPadding = 1, NoWrap = 2 }
+    public enum Base64Flags { Default = 0 }
 
     public static class Base64
     {
         public static byte[] Decode(string str, Base64Flags flags) => Convert.FromBase64String(str);
-        public static string EncodeToString(byte[] input, Base64Flags flags) => Convert.ToBase64String(input);
     }
 }

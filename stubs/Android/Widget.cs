@@ -194,7 +194,6 @@ namespace Android.Widget
 
         public RadioGroup(Context context) : base(context) { }
 
-        public int CheckedRadioButtonId => Children.OfType<RadioButton>().FirstOrDefault(b => b.Checked)?.Id ?? -1;
         public void SetOnCheckedChangeListener(IOnCheckedChangeListener listener) => this.listener = listener;
 
         internal void Checked(RadioButton button)

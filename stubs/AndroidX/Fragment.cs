@@ -28,7 +28,6 @@ namespace AndroidX.Fragment.App
         public Context Context => Activity;
         public Bundle Arguments { get; set; }
         public bool HasOptionsMenu { get; set; }
-        public bool IsAdded => Activity != null;
         public bool IsResumed { get; private set; }
         public string Tag { get; private set; }
         public View View { get; private set; }
