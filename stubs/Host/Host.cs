@@ -166,7 +166,7 @@ namespace AndroidHost
 
         public int Color(int id) => colors.Value[Name("Color", id)];
 
-        // "@string/x" as its text, "@+id/x" or "@id/x" as its id; anything else as written.
+        // "@string/x" as its text; anything else as written.
         public string Text(string value) =>
             value != null && value.StartsWith("@string/") ? strings.Value[value.Substring(8)] : value;
 

@@ -476,7 +476,8 @@ namespace LSPay.Droid
             remove { }
         }
 
-        private string Address => settings.Value(type == ExternalAccessoryType.ADYEN_CLOUD ? HOST_ADDRESS : IP_ADDRESS) + ":" + settings.Value(MAIN_PORT);
+        private string HostName => settings.Value(type == ExternalAccessoryType.ADYEN_CLOUD ? HOST_ADDRESS : IP_ADDRESS);
+        private string Address => HostName + ":" + settings.Value(MAIN_PORT);
 
         public override async Task InitAsync()
         {
@@ -485,8 +486,7 @@ namespace LSPay.Droid
             {
                 using (var timeout = new CancellationTokenSource(TimeSpan.FromSeconds(int.Parse(settings.Value(TIMEOUT)))))
                 {
-                    var address = Address.Split(':');
-                    await client.ConnectAsync(address[0], int.Parse(address[1]), timeout.Token);
+                    await client.ConnectAsync(HostName, int.Parse(settings.Value(MAIN_PORT)), timeout.Token);
                 }
                 SetStatus(ConnectionStatus.Connected);
             }
