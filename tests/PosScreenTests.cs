@@ -135,8 +135,10 @@ namespace SytaNia.Tests
             var eftId = (string)purchase["IDs"]["EFTTransactionId"];
             Assert.Equal(eftId, (string)Call("Request", "GetLastTransaction", "{}")["IDs"]["EFTTransactionId"]);
 
+            Page.Clear();
             var voided = Call("Request", "Void", "{\"AmountBreakdown\":" + Amount + ",\"OriginalTransactionIds\":{\"EFTTransactionId\":\"" + eftId + "\"}}");
             Assert.Equal((0, 3), ((int)voided["AuthorizationStatus"], (int)voided["TransactionType"]));
+            Assert.Equal(new[] { "Present card", "Processing", "APPROVED" }, Page.Where(s => s.Contains("onEFTData")).Select(s => s.Split('"')[1]));
             Assert.Equal(2, (int)Call("Request", "Refund", "{\"AmountBreakdown\":" + Amount + "}")["TransactionType"]);
             var session = Call("Request", "StartSession", "{}");
             Assert.Equal(("StartSession", 0, 0), ((string)session["Command"], (int)session["AuthorizationStatus"], (int)session["SessionResponse"]));

@@ -289,7 +289,11 @@ namespace SytaNia.Tests
         [Fact]
         public void ChoosingANetworkPrinterShowsItsAddressModelsAndLanguagesAndSavesThem()
         {
+            var printer = Devices.Pair("SPP-R200III", "00:01:90:AA:00:01");
             Open("Embedded payment");
+            Host.Select("printerSpinner", "PAX Sanmi K3");
+            Host.Click("Test print");
+            Assert.True(Host.WaitFor(() => printer.Paper.Count == 3));
             Host.Select("printerSpinner", "Epson");
             Shows("#printerNetworkAddress [Network address: ]", "#printerModelSpinner {*TM70* |", "#printerLanguageSpinner {*Ank* |");
             Hides("#printerBluetoothSpinner");

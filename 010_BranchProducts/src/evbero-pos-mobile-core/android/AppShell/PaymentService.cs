@@ -432,6 +432,7 @@ namespace SytaNia
             {
                 ped.ProgressUpdate += this.ProgressUpdateReceived;
                 response = await this.HandlePedPurchaseRequest(ped, purchaseRequest);
+                ped.ProgressUpdate -= this.ProgressUpdateReceived;
             }
             // Handle IPis
             else if (iEFT is IPIS pis)
@@ -560,6 +561,7 @@ namespace SytaNia
             {
                 ped.ProgressUpdate += this.ProgressUpdateReceived;
                 response = await this.HandlePedVoidRequest(ped, voidRequest);
+                ped.ProgressUpdate -= this.ProgressUpdateReceived;
             }
             // Handle IPis
             else if (iEFT is IPIS pis)
@@ -666,6 +668,7 @@ namespace SytaNia
             {
                 ped.ProgressUpdate += this.ProgressUpdateReceived;
                 response = await this.HandlePedRefundRequest(ped, refundRequest);
+                ped.ProgressUpdate -= this.ProgressUpdateReceived;
             }
             // Handle IPis
             else if (iEFT is IPIS pis)
@@ -826,6 +829,7 @@ namespace SytaNia
                 ped.ProgressUpdate += this.ProgressUpdateReceived;
 
                 await this.HandlePedCancelRequest(ped);
+                ped.ProgressUpdate -= this.ProgressUpdateReceived;
             }
         }
 

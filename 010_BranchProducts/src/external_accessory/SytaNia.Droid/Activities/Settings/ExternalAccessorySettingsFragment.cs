@@ -551,6 +551,7 @@ namespace SytaNia.Activities.Settings
                     {
                         var selectedPrinter = printerTypes[printerSpinner.SelectedItemPosition];
                         PreferenceUtils.SetInt(Activity, "SelectedPrinter", (int)selectedPrinter);
+                        PrintUtils.ClearPrinter();
 
                         var printerConnectionType = PrintUtils.PrinterConnectionType(selectedPrinter, Activity);
                         if (printerConnectionType == PrinterConnectionTypes.BLUETOOTH)
