@@ -75,6 +75,19 @@ namespace SytaNia.Tests
             Assert.Equal(ConnectionStatus.Connected, AppData.PaymentService.PedConnectionStatus);
             Assert.Equal(ViewStates.Gone, Host.Top.FindViewById<Android.Widget.ProgressBar>(Resource.Id.progressBar).Visibility);
             Assert.Equal(ViewStates.Visible, Central.Visibility);
+
+            // Back from the settings the POS screen reloads, connected again.
+            var before = Host.Top;
+            Host.Start("SettingsActivity");
+            Host.Back();
+            Assert.NotSame(before, Assert.Single(Host.Activities));
+            Assert.Equal(ConnectionStatus.Connected, AppData.PaymentService?.PedConnectionStatus);
+            SimulatedTerminal.HoldBarcode("4006381333931", BarcodeType.EAN13);
+            Host.Key(Keycode.VolumeUp);
+            Assert.True(Host.WaitFor(() => Page.Any(s => s.Contains("onScannerData"))));
+            Host.Back();
+            Host.Back();
+            Assert.Empty(Host.Crashes);
         }
 
         [Theory]
@@ -120,9 +133,9 @@ namespace SytaNia.Tests
             Assert.Equal("Could not connect to printer.", (string)Call("Print", "dev", TwoReceipts, "false", "job1")["res"]);
 
             var printer = Devices.Pair("SPP-R200", "00:01:90:AA:00:01");
-            var answer = Call("Print", "dev", "[{\"BufferIndex\":1,\"LineType\":1,\"Text\":\"\"}]", "false", "job2");
+            var answer = Call("Print", "dev", "[{\"BufferIndex\":1,\"LineType\":1,\"Text\":\"\"},{\"BufferIndex\":2,\"LineNo\":1,\"Text\":\"Copy\"}]", "false", "job2");
             Assert.Equal((false, "Invalid barcode"), ((bool)answer["success"], (string)answer["res"]));
-            Assert.Empty(printer.Paper);
+            Assert.Equal("TEXT Copy", printer.Paper.First());
         }
 
         [Fact]
@@ -139,7 +152,9 @@ namespace SytaNia.Tests
             var voided = Call("Request", "Void", "{\"AmountBreakdown\":" + Amount + ",\"OriginalTransactionIds\":{\"EFTTransactionId\":\"" + eftId + "\"}}");
             Assert.Equal((0, 3), ((int)voided["AuthorizationStatus"], (int)voided["TransactionType"]));
             Assert.Equal(new[] { "Present card", "Processing", "APPROVED" }, Page.Where(s => s.Contains("onEFTData")).Select(s => s.Split('"')[1]));
-            Assert.Equal(2, (int)Call("Request", "Refund", "{\"AmountBreakdown\":" + Amount + "}")["TransactionType"]);
+            var refund = Call("Request", "Refund", "{\"AmountBreakdown\":" + Amount + "}");
+            Assert.Equal(2, (int)refund["TransactionType"]);
+            Assert.NotEqual((string)refund["IDs"]["TransactionId"], (string)Call("Request", "Refund", "{\"AmountBreakdown\":" + Amount + "}")["IDs"]["TransactionId"]);
             var session = Call("Request", "StartSession", "{}");
             Assert.Equal(("StartSession", 0, 0), ((string)session["Command"], (int)session["AuthorizationStatus"], (int)session["SessionResponse"]));
             var unknown = Call("Request", "Print", "{}");

@@ -71,7 +71,12 @@ namespace SytaNia.Tests
         public async Task EpsonTcpPrintsAReceipt()
         {
             var printer = new EpsonTcpPrinter(Host.App, PrinterModels.T88V, PrinterLanguages.ENGLISH);
-            var paper = await PrintReceipt(printer, Devices.AddNetworkDevice("TM-T88V", "127.0.0.1"));
+            var device = Devices.AddNetworkDevice("TM-T88V", "127.0.0.1");
+            device.ReadyToPrint = false;
+            Assert.True(await printer.Connect(device.Address));
+            Assert.False(await printer.PrintReceipt(Receipt()));
+            device.ReadyToPrint = true;
+            var paper = await PrintReceipt(printer, device);
             Assert.Equal(new[] { "TEXT SytaNia", "TEXT Total 9.99", "IMAGE 576x288", "FEED 2", "CUT" }, paper);
         }
 

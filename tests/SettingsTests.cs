@@ -362,7 +362,6 @@ namespace SytaNia.Tests
         [Fact]
         public void ExportWorksWithNoPaymentDevice()
         {
-            Host.GrantedPermissions.UnionWith(StoragePermissions);
             Host.Start("SettingsActivity");
             Host.Menu("Export config");
             Assert.Single(Host.SentIntents);

@@ -36,6 +36,7 @@ static class Program
         var words = rest.Split(' ', 2);
         switch (verb)
         {
+            case "start": Host.Start(rest.Length > 0 ? rest : null); break;
             case "click": Host.Click(rest); break;
             case "type": Host.Type(words[0], words.Length > 1 ? words[1] : ""); break;
             case "select": Host.Select(words[0], words[1]); break;

@@ -155,6 +155,9 @@ namespace Android.Content
         {
             var path = Host.FileOfUri(uri);
             if (path == null || !File.Exists(path)) throw new Java.IO.FileNotFoundException(uri.ToString());
+            // The app's provider opens the file as the app, which (unlike this host's user) needs the owner's read permission.
+            if (mode.Contains('r') && !File.GetUnixFileMode(path).HasFlag(UnixFileMode.UserRead))
+                throw new Java.IO.FileNotFoundException(path + ": open failed: EACCES (Permission denied)");
             return new ParcelFileDescriptor(path);
         }
     }

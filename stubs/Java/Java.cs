@@ -62,7 +62,15 @@ namespace Java.IO
         public bool Exists() => System.IO.File.Exists(Path) || Directory.Exists(Path);
         public bool Mkdirs() { Directory.CreateDirectory(Path); return true; }
         public bool CanWrite() => Directory.Exists(Path) || System.IO.File.Exists(Path);
-        public bool SetReadable(bool readable, bool ownerOnly) => Exists();
+        // Sets the owner's read permission, and everybody's unless ownerOnly.
+        public bool SetReadable(bool readable, bool ownerOnly)
+        {
+            if (!Exists()) return false;
+            var bits = UnixFileMode.UserRead | (ownerOnly ? 0 : UnixFileMode.GroupRead | UnixFileMode.OtherRead);
+            var mode = System.IO.File.GetUnixFileMode(Path);
+            System.IO.File.SetUnixFileMode(Path, readable ? mode | bits : mode & ~bits);
+            return true;
+        }
         public bool Delete()
         {
             if (!Exists()) return false;

@@ -1,6 +1,7 @@
 // Stand-in for Epson's ePOS2 SDK (Com.Epson.Epos2) and the TM printer behind it: commands gather in a buffer,
 // SendData prints it to the paper of the printer connected as "BT:<address>" (paired) or "TCP:<address>" (on the
-// network), and the printer answers OnPtrReceive later, from its own thread.
+// network), and the printer answers OnPtrReceive later, from its own thread. A transaction reserves the printer until
+// it is ended; a printer that is not ready to print reports itself offline.
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
@@ -43,6 +44,7 @@ namespace Com.Epson.Epos2.Printer
         private IReceiveListener receiveListener;
         private IPrinterSettingListener settingListener;
         private Device device;
+        private bool inTransaction;
 
         public Printer(int series, int lang, Context context)
         {
@@ -53,7 +55,7 @@ namespace Com.Epson.Epos2.Printer
             get
             {
                 int connected = device == null ? 0 : 1;
-                return new PrinterStatusInfo { Connection = connected, Online = connected };
+                return new PrinterStatusInfo { Connection = connected, Online = device != null && device.ReadyToPrint ? 1 : 0 };
             }
         }
 
@@ -78,11 +80,14 @@ namespace Com.Epson.Epos2.Printer
 
         public void BeginTransaction()
         {
+            if (inTransaction)
+            {
+                throw new Epos2Exception("ERR_ILLEGAL");
+            }
+            inTransaction = true;
         }
 
-        public void EndTransaction()
-        {
-        }
+        public void EndTransaction() => inTransaction = false;
 
         public void ClearCommandBuffer() => commands.Clear();
 

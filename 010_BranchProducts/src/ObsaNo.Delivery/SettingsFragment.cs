@@ -39,6 +39,7 @@ namespace SytaNia.Activities.Settings
         private TabLayout tabLayout;
         private SettingsPagerAdapter adapter;
         public const int PickFileResultCode = 0;
+        public const int ExportPermissionRequestCode = 1;
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
@@ -91,7 +92,7 @@ namespace SytaNia.Activities.Settings
                     break;
 
                 case Resource.Id.menu_export_config:
-                    if (CheckPermissions())
+                    if (CheckPermissions(ExportPermissionRequestCode))
                     {
                         ExportConfig();
                     }
@@ -403,13 +404,13 @@ namespace SytaNia.Activities.Settings
             base.OnActivityResult(requestCode, resultCode, data); //super
         }
 
-        public bool CheckPermissions()
+        public bool CheckPermissions(int requestCode = 0)
         {
             if (ContextCompat.CheckSelfPermission(Activity, Android.Manifest.Permission.Camera) != Permission.Granted
                 || ContextCompat.CheckSelfPermission(Activity, Android.Manifest.Permission.ReadExternalStorage) != Permission.Granted
                 || ContextCompat.CheckSelfPermission(Activity, Android.Manifest.Permission.WriteExternalStorage) != Permission.Granted)
             {
-                RequestPermissions(new string[] { Android.Manifest.Permission.Camera, Android.Manifest.Permission.ReadExternalStorage, Android.Manifest.Permission.WriteExternalStorage }, 0);
+                RequestPermissions(new string[] { Android.Manifest.Permission.Camera, Android.Manifest.Permission.ReadExternalStorage, Android.Manifest.Permission.WriteExternalStorage }, requestCode);
                 return false;
             }
             return true;
@@ -449,9 +450,16 @@ namespace SytaNia.Activities.Settings
                     return;
                 }
             }
-            if (CheckPermissions())
+            if (CheckPermissions(requestCode))
             {
-                LoadConfig();
+                if (requestCode == ExportPermissionRequestCode)
+                {
+                    ExportConfig();
+                }
+                else
+                {
+                    LoadConfig();
+                }
             }
         }
 

@@ -226,11 +226,13 @@ namespace Infrastructure.Devices.Printer.EpsonEpos
                 }
                 else
                 {
+                    printer.EndTransaction();
                     return false;
                 }
             }
             catch (Exception exception)
             {
+                printer.EndTransaction();
                 return false;
             }
             tcs = new TaskCompletionSource<bool>();
@@ -255,7 +257,10 @@ namespace Infrastructure.Devices.Printer.EpsonEpos
                     tcs.TrySetResult(true);
                 }
                 else
+                {
+                    printer.EndTransaction();
                     tcs.TrySetResult(false);
+                }
             }
             catch (Exception e)
             {

@@ -657,7 +657,7 @@ namespace SytaNia
         {
             var amountBreakdown = this.ConvertToLSPayAmountBreakdown(navAmountBreakdown);
 
-            var refundRequest = new RefundRequest { AmountBreakdown = amountBreakdown, TransactionId = "123456" };
+            var refundRequest = new RefundRequest { AmountBreakdown = amountBreakdown, TransactionId = Guid.NewGuid().ToString() };
             TransactionResponse response = null;
 
             var eaManagement = this.GetEaManagement();

@@ -43,6 +43,7 @@ namespace SytaNia.Activities
         private ProgressBar progressBar;
         private bool showUrlFailedView;
         private bool backPressedOnce;
+        private bool paymentConnectionInitialized;
         private BroadcastReceiver receiver;
         private MyJSInterface jsr;
 
@@ -165,8 +166,9 @@ namespace SytaNia.Activities
             }, 2000);
         }
 
-        private void Reload()
+        private async void Reload()
         {
+            await this.TerminatePaymentConnection();
             Intent intent = new Intent();
             intent.SetClass(this, typeof(WebViewActivity));
             this.StartActivity(intent);
@@ -181,6 +183,7 @@ namespace SytaNia.Activities
             }
 
             AppData.PaymentService = PaymentService.GetPaymentService();
+            this.paymentConnectionInitialized = true;
 
             this.centralView.Visibility = ViewStates.Gone;
             this.progressBar.Visibility = ViewStates.Visible;
@@ -202,8 +205,13 @@ namespace SytaNia.Activities
             this.centralView.Visibility = ViewStates.Visible;
         }
 
-        private async void TerminatePaymentConnection()
+        private async Task TerminatePaymentConnection()
         {
+            if (!this.paymentConnectionInitialized)
+            {
+                return;
+            }
+            this.paymentConnectionInitialized = false;
             AppData.PaymentService.OnBarcodeScanned -= this.HandleBarcodeScanned;
             AppData.PaymentService.OnConnectionChanged -= this.ConnectionStatusChanged;
             AppData.PaymentService.OnProgressUpdate -= this.ProgressUpdateReceived;

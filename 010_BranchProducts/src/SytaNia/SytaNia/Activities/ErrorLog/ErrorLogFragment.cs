@@ -193,7 +193,7 @@ namespace SytaNia.Activities.ErrorLog
 
             var email = new Intent(Intent.ActionSend);
             var file = new Java.IO.File(filename);
-            file.SetReadable(false, false);
+            file.SetReadable(true, false);
             var path = FileProvider.GetUriForFile(Activity, "com.melrivik.appshell", file);
 
 

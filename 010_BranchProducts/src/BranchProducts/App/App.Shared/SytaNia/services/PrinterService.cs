@@ -38,7 +38,7 @@ namespace SytaNia.Services
             {
                 PrinterTypes selectedPrinter = (PrinterTypes)PreferenceUtils.GetInt(context, "SelectedPrinter", 3);
                 bool printerConnected = true;
-                bool printSuccess = false;
+                bool printSuccess = receipts.Count > 0;
                 string printMessage = "";
 
                 bool initSuccess = PrintUtils.InitPrinter(context, selectedPrinter);
@@ -86,7 +86,7 @@ namespace SytaNia.Services
                     {
                         try
                         {
-                            printSuccess = await AppData.Printer.PrintReceipt(receipt, receipts.IndexOf(receipt) == receipts.Count - 1, printerConfig);
+                            printSuccess = await AppData.Printer.PrintReceipt(receipt, receipts.IndexOf(receipt) == receipts.Count - 1, printerConfig) && printSuccess;
                         }
                         catch (BarcodeInvalidException)
                         {
