@@ -191,7 +191,7 @@ namespace SytaNia
                     try
                     {
                         pairingEaManagement.PairingCodeCreated += this.OnPairingCodeCreated;
-                        unpaired = await ((IPair)pairingEaManagement).UnpairDeviceAsync();
+                        unpaired = await pairingEaManagement.UnpairDeviceAsync();
                     }
                     catch (Exception exception)
                     {
@@ -216,8 +216,6 @@ namespace SytaNia
             }
 
             connectionTaskCompletionSource = new TaskCompletionSource<bool>();
-
-            var eaManager = this.GetEaManagement();
 
             await this.InitConnection();
 
@@ -351,9 +349,9 @@ namespace SytaNia
                         scanner.PowerOn();
                     });
                 }
-                catch (Exception x)
+                catch (Exception e)
                 {
-                    LogService.Log(LogLevel.Error, $"PaymentService.StartBarcodeScanner() failed: \n {x.Message}");
+                    LogService.Log(LogLevel.Error, $"PaymentService.StartBarcodeScanner() failed: \n {e.Message}");
                     return false;
                 }
             }
@@ -407,8 +405,7 @@ namespace SytaNia
         public async Task<TransactionResponse> PurchaseAsync(string amountBreakdownJson, string clientId)
         {
             var amountBreakdown = JsonConvert.DeserializeObject<AmountBreakdown>(amountBreakdownJson);
-            var response = await PurchaseAsync(amountBreakdown, clientId);
-            return response;
+            return await PurchaseAsync(amountBreakdown, clientId);
         }
 
         public async Task<TransactionResponse> PurchaseAsync(AmountBreakdown navAmountBreakdown, string clientId)
@@ -506,8 +503,7 @@ namespace SytaNia
             if (iEFT is IPIS pis)
             {
                 //Gets response from EAM after PIS request has been executed
-                var response = pis.ProcessResponse(new AndroidResponse { Context = context, Intent = intent });
-                return response;
+                return pis.ProcessResponse(new AndroidResponse { Context = context, Intent = intent });
             }
 
             return null;
@@ -536,10 +532,7 @@ namespace SytaNia
         public async Task<TransactionResponse> VoidAsync(string amountBreakdownJson, int tenderType, string clientId, string eftTransactionId)
         {
             var amountBreakdown = JsonConvert.DeserializeObject<AmountBreakdown>(amountBreakdownJson);
-            var lsPayAmountBreakdown = this.ConvertToLSPayAmountBreakdown(amountBreakdown);
-            var result = await VoidAsync(amountBreakdown, tenderType, clientId, eftTransactionId);
-
-            return result;
+            return await VoidAsync(amountBreakdown, tenderType, clientId, eftTransactionId);
         }
 
         public async Task<TransactionResponse> VoidAsync(AmountBreakdown navAmountBreakdown, int tenderType, string clientId, string eftTransactionId)
@@ -635,12 +628,12 @@ namespace SytaNia
             return response;
         }
 
-        public TransactionResponse RefundSync(AmountBreakdown amountBreakdownJson)
+        public TransactionResponse RefundSync(AmountBreakdown navAmountBreakdown)
         {
             TransactionResponse response = null;
             AsyncContext.Run(async () =>
             {
-                response = await PaymentService.paymentService.RefundAsync(amountBreakdownJson);
+                response = await PaymentService.paymentService.RefundAsync(navAmountBreakdown);
             });
 
             return response;
@@ -649,8 +642,7 @@ namespace SytaNia
         public async Task<TransactionResponse> RefundAsync(string amountBreakdownJson)
         {
             var amountBreakdown = JsonConvert.DeserializeObject<AmountBreakdown>(amountBreakdownJson);
-            var response = await RefundAsync(amountBreakdown);
-            return response;
+            return await RefundAsync(amountBreakdown);
         }
 
         public async Task<TransactionResponse> RefundAsync(AmountBreakdown navAmountBreakdown)
@@ -679,7 +671,7 @@ namespace SytaNia
             return response;
         }
 
-        private async Task<TransactionResponse> HandlePedRefundRequest(IPED ped, RefundRequest purchaseRequest)
+        private async Task<TransactionResponse> HandlePedRefundRequest(IPED ped, RefundRequest refundRequest)
         {
             if (ped is ISession session)
             {
@@ -697,7 +689,7 @@ namespace SytaNia
             TransactionResponse transactionResponse;
             try
             {
-                transactionResponse = await ped.RefundAsync(purchaseRequest);
+                transactionResponse = await ped.RefundAsync(refundRequest);
             }
             catch (Exception exception)
             {
@@ -796,13 +788,13 @@ namespace SytaNia
             // Handle IPIS
             else if (iEFT is IPIS pis)
             {
-                this.HandlePisGetLastTransactionAsync(pis);
+                this.HandlePisGetLastTransaction(pis);
             }
 
             return response;
         }
 
-        private void HandlePisGetLastTransactionAsync(IPIS pis)
+        private void HandlePisGetLastTransaction(IPIS pis)
         {
             // Gets intent with setting from EAM for the last transaction
             var intent = (Intent)pis.GetLastTransaction(Application.Context.PackageName, "DordaVia.AppShell.MelveDexPisResponseActivity");
@@ -811,7 +803,6 @@ namespace SytaNia
 
         public void CancelSync()
         {
-            TransactionResponse response = null;
             AsyncContext.Run(async () =>
             {
                 await CancelAsync();
@@ -851,15 +842,14 @@ namespace SytaNia
 
         private LSPay.Domain.EFT.AmountBreakdown ConvertToLSPayAmountBreakdown(AmountBreakdown amountBreakDown)
         {
-            var total = Convert.ToDecimal(amountBreakDown.TotalAmount);
 
             return new LSPay.Domain.EFT.AmountBreakdown
             {
-                TotalAmount = Convert.ToDecimal(amountBreakDown.TotalAmount),
-                TaxAmount = Convert.ToDecimal(amountBreakDown.TaxAmount),
-                CashbackAmount = Convert.ToDecimal(amountBreakDown.CashbackAmount),
-                SurchargeAmount = Convert.ToDecimal(amountBreakDown.SurchargeAmount),
-                TipAmount = Convert.ToDecimal(amountBreakDown.TipAmount),
+                TotalAmount = amountBreakDown.TotalAmount,
+                TaxAmount = amountBreakDown.TaxAmount,
+                CashbackAmount = amountBreakDown.CashbackAmount,
+                SurchargeAmount = amountBreakDown.SurchargeAmount,
+                TipAmount = amountBreakDown.TipAmount,
                 CurrencyCode = amountBreakDown.CurrencyCode
             };
         }
@@ -905,11 +895,11 @@ namespace SytaNia
 
             if (receiptLines == null) return dictionary;
 
-            var x = 1;
+            var lineNumber = 1;
             foreach (var receiptLine in receiptLines)
             {
-                dictionary.Add(x, receiptLine.Line);
-                x++;
+                dictionary.Add(lineNumber, receiptLine.Line);
+                lineNumber++;
             }
 
             return dictionary;

@@ -45,12 +45,11 @@ namespace SytaNia.Activities
         private bool backPressedOnce;
         private bool paymentConnectionInitialized;
         private BroadcastReceiver receiver;
-        private MyJSInterface jsr;
+        private MyJSInterface jsInterface;
 
         protected override void OnCreate (Bundle savedInstanceState)
         {
-            StatusBarVisibility visibilityValue = (StatusBarVisibility)(SystemUiFlags.ImmersiveSticky | SystemUiFlags.Fullscreen | SystemUiFlags.HideNavigation);
-            Window.DecorView.SystemUiVisibility = visibilityValue;
+            Window.DecorView.SystemUiVisibility = (StatusBarVisibility)(SystemUiFlags.ImmersiveSticky | SystemUiFlags.Fullscreen | SystemUiFlags.HideNavigation);
 
             DB.CreateTables("",
                 @"CREATE TABLE IF NOT EXISTS LOGTABLE(
@@ -68,7 +67,7 @@ namespace SytaNia.Activities
 
             centralView.SetLogService
                 (new LSRetail.Omni.Domain.Services.Base.Logs.LogService(new LogRepository())
-                , (LogLevel)PreferenceUtils.GetInt(this, "LogLevelLog", 1));
+                , (LogLevel)PreferenceUtils.GetInt(this, "LogLevelLog", (int)LogLevel.Debug));
 
             if (PreferenceUtils.GetBool(this, "SettingsOpened", false))
             {
@@ -90,8 +89,8 @@ namespace SytaNia.Activities
                                            Xamarin.Essentials.DeviceInfo.Manufacturer + ",  Version Number - " + Xamarin.Essentials.DeviceInfo.VersionString);
 
             // Browser script that represent methods which will be called Native C# 
-            jsr = new MyJSInterface(this, centralView.WebView);
-            centralView.AddJavaScriptInterface(jsr, "SytaNia");
+            jsInterface = new MyJSInterface(this, centralView.WebView);
+            centralView.AddJavaScriptInterface(jsInterface, "SytaNia");
         }
 
         protected override void OnResume ()
@@ -121,18 +120,18 @@ namespace SytaNia.Activities
             {
                 if (pisResponse.TransactionType == TransactionType.Purchase)
                 {
-                    this.jsr.pisResponse = pisResponse;
-                    this.jsr.pisResponseReceived.Set();
+                    this.jsInterface.pisResponse = pisResponse;
+                    this.jsInterface.pisResponseReceived.Set();
                 }
                 else if (pisResponse.TransactionType == TransactionType.Refund)
                 {
-                    this.jsr.pisResponse = pisResponse;
-                    this.jsr.pisResponseReceived.Set();
+                    this.jsInterface.pisResponse = pisResponse;
+                    this.jsInterface.pisResponseReceived.Set();
                 }
                 else if (pisResponse.TransactionType == TransactionType.Void)
                 {
-                    this.jsr.pisResponse = pisResponse;
-                    this.jsr.pisResponseReceived.Set();
+                    this.jsInterface.pisResponse = pisResponse;
+                    this.jsInterface.pisResponseReceived.Set();
                 }
             }
         }
@@ -297,7 +296,7 @@ namespace SytaNia.Activities
 
         private async void StartBarcodeScanner(bool calledFromVolumeButton = false)
         {
-            LogService.Log(LogLevel.Debug, String.Format("StartBarcodeScanner"));
+            LogService.Log(LogLevel.Debug, "StartBarcodeScanner");
 
             PaymentService paymentService = PaymentService.GetPaymentService(this);
             if (paymentService.GetBarcodeScanner() != null)
@@ -307,15 +306,15 @@ namespace SytaNia.Activities
                 // start scanner automatically.
                 if (calledFromVolumeButton || !paymentService.GetBarcodeScanner().OverrideScanEvent())
                 {
-                    bool success = await paymentService.StartBarcodeScanner();
-                    LogService.Log(LogLevel.Debug, String.Format("StartBarcodeScanner: Success"));
+                    await paymentService.StartBarcodeScanner();
+                    LogService.Log(LogLevel.Debug, "StartBarcodeScanner: Success");
                 }
             }
         }
 
         private void StopBarcodeScanner()
         {
-            LogService.Log(LogLevel.Debug, String.Format("StopBarcodeScanner"));
+            LogService.Log(LogLevel.Debug, "StopBarcodeScanner");
 
             PaymentService paymentService = PaymentService.GetPaymentService(this);
             paymentService.StopBarcodeScanner();
@@ -342,7 +341,7 @@ namespace SytaNia.Activities
 
         private string ExtractFont(string name)
         {
-            string dir = string.Empty;
+            string absolutePath = string.Empty;
             byte[] data = this.ReadAsset(name);
             if (data != null)
             {
@@ -355,10 +354,10 @@ namespace SytaNia.Activities
                     folder = name.Substring(0, lastIndex);
                 }
 
-                _ = this.WriteInInternalMemory(fileName, folder, data, out dir);
+                this.WriteInInternalMemory(fileName, folder, data, out absolutePath);
             }
 
-            return dir;
+            return absolutePath;
         }
 
         private int WriteInInternalMemory(String name, String folder, byte[] data, out String absolutePath)
@@ -424,8 +423,6 @@ namespace SytaNia.Activities
         private byte[] ReadAsset(String name)
         {
             byte[] contents = null;
-            byte[] initialBuffer = new byte[4];
-            long firstByte = 0;
 
             if (name == null)
             {
@@ -481,9 +478,7 @@ namespace SytaNia.Activities
 
                 PaymentService eftService = PaymentService.GetPaymentService(context);
 
-                TransactionResponse transactionResponse = null;
-
-                transactionResponse =
+                TransactionResponse transactionResponse =
                     eftService.PurchaseSync(eftTransactionRequest.AmountBreakdown, eftTransactionRequest.ClientID);
 
                 if (transactionResponse == null)
@@ -492,9 +487,7 @@ namespace SytaNia.Activities
                     {
                         this.pisResponseReceived = new System.Threading.ManualResetEvent(false);
                         // Wait for result from Vanstone terminal
-                        bool signal = this.pisResponseReceived.WaitOne();
-
-                        if (signal)
+                        if (this.pisResponseReceived.WaitOne())
                         {
                             return JsonConvert.SerializeObject(
                                 new EFTTransactionResponse(this.pisResponse));
@@ -519,9 +512,7 @@ namespace SytaNia.Activities
 
                 PaymentService eftService = PaymentService.GetPaymentService(context);
 
-                TransactionResponse transactionResponse = null;
-
-                transactionResponse = eftService.VoidSync(eftTransactionRequest.AmountBreakdown,
+                TransactionResponse transactionResponse = eftService.VoidSync(eftTransactionRequest.AmountBreakdown,
                     (int)eftTransactionRequest.TenderType,
                     eftTransactionRequest.ClientID,
                     eftTransactionRequest.OriginalTransactionIds.EFTTransactionId);
@@ -532,9 +523,7 @@ namespace SytaNia.Activities
                     {
                         this.pisResponseReceived = new System.Threading.ManualResetEvent(false);
                         // Wait for result from Vanstone terminal
-                        bool signal = this.pisResponseReceived.WaitOne();
-
-                        if (signal)
+                        if (this.pisResponseReceived.WaitOne())
                         {
                             return JsonConvert.SerializeObject(
                                 new EFTTransactionResponse(this.pisResponse));
@@ -557,9 +546,7 @@ namespace SytaNia.Activities
 
                 PaymentService eftService = PaymentService.GetPaymentService(context);
 
-                TransactionResponse transactionResponse = null;
-
-                transactionResponse =
+                TransactionResponse transactionResponse =
                     eftService.RefundSync(eftTransactionRequest.AmountBreakdown);
 
                 if (transactionResponse == null)
@@ -568,9 +555,7 @@ namespace SytaNia.Activities
                     {
                         this.pisResponseReceived = new System.Threading.ManualResetEvent(false);
                         // Wait for result from Vanstone terminal
-                        bool signal = this.pisResponseReceived.WaitOne();
-
-                        if (signal)
+                        if (this.pisResponseReceived.WaitOne())
                         {
                             return JsonConvert.SerializeObject(
                                 new EFTTransactionResponse(this.pisResponse));
@@ -588,12 +573,10 @@ namespace SytaNia.Activities
 
             private string GetLastTransaction()
             {
-                LogService.Log(LogLevel.Debug, String.Format("GetLastTransaction"));
+                LogService.Log(LogLevel.Debug, "GetLastTransaction");
 
                 PaymentService eftService = PaymentService.GetPaymentService(context);
-                TransactionResponse transactionResponse = null;
-
-                transactionResponse = eftService.GetLastTransactionSync();
+                TransactionResponse transactionResponse = eftService.GetLastTransactionSync();
 
                 if (transactionResponse == null)
                 {
@@ -601,9 +584,7 @@ namespace SytaNia.Activities
                     {
                         this.pisResponseReceived = new System.Threading.ManualResetEvent(false);
                         // Wait for result from Vanstone terminal
-                        bool signal = this.pisResponseReceived.WaitOne();
-
-                        if (signal)
+                        if (this.pisResponseReceived.WaitOne())
                         {
                             return JsonConvert.SerializeObject(
                                 new EFTTransactionResponse(this.pisResponse));
@@ -714,9 +695,7 @@ namespace SytaNia.Activities
                         ScanDataLabel = result.Text
                     };
 
-                    string barcodeResponseJson = JsonConvert.SerializeObject(barcodeResponse);
-
-                    return barcodeResponseJson;
+                    return JsonConvert.SerializeObject(barcodeResponse);
                 }
 
                 return "";
@@ -767,32 +746,32 @@ namespace SytaNia.Activities
             [JavascriptInterface]
             public string Request(string deviceID, string request, string transactionId, string customData)
             {
-                EFTRequest eftTransactionRequest = JsonConvert.DeserializeObject<EFTRequest>(request);
+                EFTRequest eftRequest = JsonConvert.DeserializeObject<EFTRequest>(request);
 
-                switch (eftTransactionRequest.RequestType)
+                switch (eftRequest.RequestType)
                 {
                     case RequestType.Purchase:
                         return this.Purchase(deviceID,
-                            JsonConvert.SerializeObject(eftTransactionRequest.AmountBreakdown), transactionId, eftTransactionRequest.CustomData);
+                            JsonConvert.SerializeObject(eftRequest.AmountBreakdown), transactionId, eftRequest.CustomData);
                     case RequestType.Void:
                         return this.Void(deviceID,
-                            JsonConvert.SerializeObject(eftTransactionRequest.AmountBreakdown),
-                            (int)eftTransactionRequest.TenderType,
+                            JsonConvert.SerializeObject(eftRequest.AmountBreakdown),
+                            (int)eftRequest.TenderType,
                             transactionId,
                             transactionId, 
-                            eftTransactionRequest.CustomData);
+                            eftRequest.CustomData);
                     case RequestType.Refund:
                         return this.Refund(deviceID,
-                            JsonConvert.SerializeObject(eftTransactionRequest.AmountBreakdown), 
-                            (int)eftTransactionRequest.TenderType,
+                            JsonConvert.SerializeObject(eftRequest.AmountBreakdown), 
+                            (int)eftRequest.TenderType,
                             transactionId,
                             transactionId,
-                            eftTransactionRequest.CustomData);
+                            eftRequest.CustomData);
                     default:
-                        EFTResponse eftTransactionResponseFail =
+                        EFTResponse eftResponseFail =
                             new EFTResponse { AuthorizationStatus = AuthorizationStatus.Failure };
-                        eftTransactionResponseFail.Message = "Request type not supported";
-                        return JsonConvert.SerializeObject(eftTransactionResponseFail);
+                        eftResponseFail.Message = "Request type not supported";
+                        return JsonConvert.SerializeObject(eftResponseFail);
                 }
             }
 
@@ -804,9 +783,7 @@ namespace SytaNia.Activities
 
                 PaymentService eftService = PaymentService.GetPaymentService(context);
 
-                TransactionResponse transactionResponse = null;
-
-                transactionResponse =
+                TransactionResponse transactionResponse =
                     eftService.PurchaseSync(amountBreakdownJson, clientId);
 
                 if (transactionResponse == null)
@@ -815,9 +792,7 @@ namespace SytaNia.Activities
                     {
                         this.pisResponseReceived = new System.Threading.ManualResetEvent(false);
                         // Wait for result from Vanstone terminal
-                        bool signal = this.pisResponseReceived.WaitOne();
-
-                        if (signal)
+                        if (this.pisResponseReceived.WaitOne())
                         {
                             return JsonConvert.SerializeObject(eftService.ConvertResponse(this.pisResponse));
                         }
@@ -840,9 +815,7 @@ namespace SytaNia.Activities
 
                 PaymentService eftService = PaymentService.GetPaymentService(context);
 
-                TransactionResponse transactionResponse = null;
-
-                transactionResponse =
+                TransactionResponse transactionResponse =
                     eftService.VoidSync(amountBreakdownJson, tenderType, clientId, transactionId);
 
                 if (transactionResponse == null)
@@ -851,9 +824,7 @@ namespace SytaNia.Activities
                     {
                         this.pisResponseReceived = new System.Threading.ManualResetEvent(false);
                         // Wait for result from Vanstone terminal
-                        bool signal = this.pisResponseReceived.WaitOne();
-
-                        if (signal)
+                        if (this.pisResponseReceived.WaitOne())
                         {
                             return JsonConvert.SerializeObject(eftService.ConvertResponse(this.pisResponse));
                         }
@@ -876,9 +847,7 @@ namespace SytaNia.Activities
 
                 PaymentService eftService = PaymentService.GetPaymentService(context);
 
-                TransactionResponse transactionResponse = null;
-
-                transactionResponse =
+                TransactionResponse transactionResponse =
                     eftService.RefundSync(amountBreakdownJson);
 
                 if (transactionResponse == null)
@@ -887,9 +856,7 @@ namespace SytaNia.Activities
                     {
                         this.pisResponseReceived = new System.Threading.ManualResetEvent(false);
                         // Wait for result from Vanstone terminal
-                        bool signal = this.pisResponseReceived.WaitOne();
-
-                        if (signal)
+                        if (this.pisResponseReceived.WaitOne())
                         {
                             return JsonConvert.SerializeObject(eftService.ConvertResponse(this.pisResponse));
                         }
@@ -907,12 +874,10 @@ namespace SytaNia.Activities
             [JavascriptInterface]
             public string GetLastTransaction(string deviceID)
             {
-                LogService.Log(LogLevel.Debug, String.Format("GetLastTransaction"));
+                LogService.Log(LogLevel.Debug, "GetLastTransaction");
 
                 PaymentService eftService = PaymentService.GetPaymentService(context);
-                TransactionResponse transactionResponse = null;
-
-                transactionResponse = eftService.GetLastTransactionSync();
+                TransactionResponse transactionResponse = eftService.GetLastTransactionSync();
 
                 if (transactionResponse == null)
                 {
@@ -920,9 +885,7 @@ namespace SytaNia.Activities
                     {
                         this.pisResponseReceived = new System.Threading.ManualResetEvent(false);
                         // Wait for result from Vanstone terminal
-                        bool signal = this.pisResponseReceived.WaitOne();
-
-                        if (signal)
+                        if (this.pisResponseReceived.WaitOne())
                         {
                             return JsonConvert.SerializeObject(eftService.ConvertResponse(this.pisResponse));
                         }
@@ -940,7 +903,7 @@ namespace SytaNia.Activities
             [JavascriptInterface]
             public void Cancel()
             {
-                LogService.Log(LogLevel.Debug, String.Format("Cancel"));
+                LogService.Log(LogLevel.Debug, "Cancel");
 
                 PaymentService eftService = PaymentService.GetPaymentService(context);
                 eftService.CancelSync();
@@ -979,11 +942,7 @@ namespace SytaNia.Activities
 
             private async Task<Infrastructure.Devices.Printer.Base.PrintResult> Print(string printerConfig, string printBufferJson)
             {
-                Infrastructure.Devices.Printer.Base.PrintResult printResult = null;
-
-                printResult = await this.printerService.Print(this.context, printBufferJson, printerConfig);
-
-                return printResult;
+                return await this.printerService.Print(this.context, printBufferJson, printerConfig);
             }
         }
     }
