@@ -54,7 +54,7 @@ namespace SytaNia
         {
             try
             {
-                if (level >= (LogLevel)PreferenceUtils.GetInt(Android.App.Application.Context, "LogLevelLog", 1))
+                if (level >= (LogLevel)PreferenceUtils.GetInt(Android.App.Application.Context, "LogLevelLog", (int)LogLevel.Debug))
                 {
                     Write(level, type, message, stacktrace);
                 }

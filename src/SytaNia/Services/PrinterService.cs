@@ -28,22 +28,19 @@ namespace SytaNia.Services
                 config = JsonConvert.DeserializeObject<PrinterConfig>(printerConfig, jsonSettings);
             }
 
-            var result = await Print(context, receipts, config);
-            return result;
+            return await Print(context, receipts, config);
         }
 
         public async Task<PrintResult> Print(Context context, List<List<PrintLine>> receipts, PrinterConfig printerConfig = null)
         {
             try
             {
-                PrinterTypes selectedPrinter = (PrinterTypes)PreferenceUtils.GetInt(context, "SelectedPrinter", 3);
+                PrinterTypes selectedPrinter = (PrinterTypes)PreferenceUtils.GetInt(context, "SelectedPrinter", (int)PrinterTypes.Screen);
                 bool printerConnected = true;
                 bool printSuccess = receipts.Count > 0;
                 string printMessage = "";
 
-                bool initSuccess = PrintUtils.InitPrinter(context, selectedPrinter);
-
-                if (!initSuccess)
+                if (!PrintUtils.InitPrinter(context, selectedPrinter))
                 {
                     return new PrintResult() { PrintSuccess = false, Message = "Could not initialize printer" };
                 }
@@ -54,9 +51,7 @@ namespace SytaNia.Services
                     return new PrintResult() { PrintSuccess = true };
                 }
 
-                bool connected = await AppData.Printer.IsConnected();
-
-                if (!connected)
+                if (!await AppData.Printer.IsConnected())
                 {
                     if (AppData.Printer.ConnectionType == PrinterConnectionTypes.None)
                     {
@@ -150,8 +145,8 @@ namespace SytaNia.Services
                 content += "\n\n";
             }
 
-            var alert = new Android.App.AlertDialog.Builder(context);
-            var dialog = alert.Create();
+            var builder = new Android.App.AlertDialog.Builder(context);
+            var dialog = builder.Create();
             dialog.SetTitle("Printing demo");
             dialog.SetMessage(content);
             dialog.SetButton("Ok", (sender, e) =>

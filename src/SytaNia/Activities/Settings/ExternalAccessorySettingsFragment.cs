@@ -342,21 +342,21 @@ namespace SytaNia.Activities.Settings
 
             printerTypes = new List<PrinterTypes>()
             {
-                Infrastructure.Devices.Printer.Base.PrinterTypes.NONE,
-                Infrastructure.Devices.Printer.Base.PrinterTypes.ANDROID,
-                Infrastructure.Devices.Printer.Base.PrinterTypes.STAR,
-                Infrastructure.Devices.Printer.Base.PrinterTypes.EPSON,
-                Infrastructure.Devices.Printer.Base.PrinterTypes.PAXA35,
-                Infrastructure.Devices.Printer.Base.PrinterTypes.ZQ110,
-                Infrastructure.Devices.Printer.Base.PrinterTypes.BIXOLON,
-                Infrastructure.Devices.Printer.Base.PrinterTypes.ZQ220,
+                PrinterTypes.NONE,
+                PrinterTypes.ANDROID,
+                PrinterTypes.STAR,
+                PrinterTypes.EPSON,
+                PrinterTypes.PAXA35,
+                PrinterTypes.ZQ110,
+                PrinterTypes.BIXOLON,
+                PrinterTypes.ZQ220,
             };
 
             printerSpinnerAdapter.Clear();
             printerSpinnerAdapter.AddAll(printerNames);
             printerSpinnerAdapter.NotifyDataSetChanged();
 
-            var selectedPrinter = (PrinterTypes)PreferenceUtils.GetInt(Activity, "SelectedPrinter", (int)Infrastructure.Devices.Printer.Base.PrinterTypes.NONE);
+            var selectedPrinter = (PrinterTypes)PreferenceUtils.GetInt(Activity, "SelectedPrinter", (int)PrinterTypes.NONE);
             if (printerTypes.Contains(selectedPrinter))
             {
                 printerSpinner.SetSelection(printerTypes.IndexOf(selectedPrinter));
@@ -602,7 +602,7 @@ namespace SytaNia.Activities.Settings
 
                             printerModelSpinnerAdapter.Clear();
                             printerModelSpinnerAdapter.AddAll(printerModels);
-                            var previousModel = PreferenceUtils.GetInt(Activity, "PrinterModel", 0);
+                            var previousModel = PreferenceUtils.GetInt(Activity, "PrinterModel", (int)PrinterModels.NONE);
                             var previous = printerModels.FirstOrDefault(x => (int)x == previousModel);
                             if (previous != PrinterModels.NONE)
                             {
@@ -623,8 +623,8 @@ namespace SytaNia.Activities.Settings
 
                             printerLanguageSpinnerAdapter.Clear();
                             printerLanguageSpinnerAdapter.AddAll(printerLanguages);
-                            var previousModel = PreferenceUtils.GetInt(Activity, "PrinterLanguage", 0);
-                            var previous = printerLanguages.FirstOrDefault(x => (int)x == previousModel);
+                            var previousLanguage = PreferenceUtils.GetInt(Activity, "PrinterLanguage", (int)PrinterLanguages.NONE);
+                            var previous = printerLanguages.FirstOrDefault(x => (int)x == previousLanguage);
                             if (previous != PrinterLanguages.NONE)
                             {
                                 printerLanguageSpinner.SetSelection(printerLanguages.IndexOf(previous));
@@ -636,8 +636,7 @@ namespace SytaNia.Activities.Settings
                             printerLanguageSpinner.Visibility = ViewStates.Gone;
                         }
 
-                        var printerUsesPrintWidth = PrintUtils.PrinterUsesPrintWidth(selectedPrinter, Activity);
-                        if (printerUsesPrintWidth)
+                        if (PrintUtils.PrinterUsesPrintWidth(selectedPrinter, Activity))
                         {
                             if (string.IsNullOrEmpty(printWidth.Text))
                             {
@@ -806,8 +805,7 @@ namespace SytaNia.Activities.Settings
                     }
                     else if (editText == printWidth)
                     {
-                        var valid = int.TryParse(printWidth.Text, out int width);
-                        if (!valid)
+                        if (!int.TryParse(printWidth.Text, out int width))
                         {
                             printWidthLayout.Error = GetString(Resource.String.print_width_error);
                             printWidthLayout.ErrorEnabled = true;
@@ -1052,7 +1050,7 @@ namespace SytaNia.Activities.Settings
                     break;
 #pragma warning disable CS0618
                 case Resource.Id.testPrint:
-                    var command =  new List<PrintLine>()
+                    var testReceipt = new List<PrintLine>()
                     {
                         new PrintLine {FontSize = FontSize.Normal, FontType = FontType.Normal, LineType = PrintLineType.Text, Text = "Printer test successful"},
                         new PrintLine {FontSize = FontSize.Large, FontType = FontType.Normal, LineType = PrintLineType.Text, Text = "Printer test successful"},
@@ -1061,7 +1059,7 @@ namespace SytaNia.Activities.Settings
 
                     PrinterService printerService = new PrinterService();
 
-                    await printerService.Print(Activity, new List<List<PrintLine>>() { command }, null);
+                    await printerService.Print(Activity, new List<List<PrintLine>>() { testReceipt }, null);
 #pragma warning restore CS0618
                     break;
             }
@@ -1071,8 +1069,7 @@ namespace SytaNia.Activities.Settings
         {
             if (pauseTextWatcher) return;
 
-            var buttonId = buttonView.Id;
-            if (buttonId == Resource.Id.useEncryption)
+            if (buttonView.Id == Resource.Id.useEncryption)
             {
                 try
                 {

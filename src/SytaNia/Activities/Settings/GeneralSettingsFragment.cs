@@ -117,7 +117,7 @@ namespace SytaNia.Activities.Settings
             adapter.SetDropDownViewResource(Android.Resource.Layout.SimpleSpinnerDropDownItem);
             logSpinner.Adapter = adapter;
 
-            LogLevel logLevel = (LogLevel)PreferenceUtils.GetInt(Activity, "LogLevelLog", 1);
+            LogLevel logLevel = (LogLevel)PreferenceUtils.GetInt(Activity, "LogLevelLog", (int)LogLevel.Debug);
             logSpinner.SetSelection(logStrings.IndexOf(LogService.GetLogLevelString(Activity, logLevel)), false);
 
             // Landscape orientation
@@ -291,9 +291,9 @@ namespace SytaNia.Activities.Settings
                     }
                 case Resource.Id.simplifiedUrlCopyButton:
                     {
-                        Android.Content.ClipboardManager Clipboard = (Android.Content.ClipboardManager)Activity.GetSystemService("clipboard");
+                        Android.Content.ClipboardManager clipboard = (Android.Content.ClipboardManager)Activity.GetSystemService("clipboard");
                         ClipData clip = ClipData.NewPlainText("testing", simplifiedUrlText.Text);
-                        Clipboard.PrimaryClip = clip;
+                        clipboard.PrimaryClip = clip;
                         Android.Widget.Toast.MakeText(Activity, Resource.String.copied_to_clipboard, ToastLength.Long).Show();
                         break;
                     }

@@ -21,7 +21,6 @@ using LSRetail.Omni.Domain.DataModel.Base.Log;
 using LSRetail.Omni.Domain.DataModel.Base.Setup;
 using AndroidX.Core.App;
 using Android.App;
-using DataModels = LSPay.Domain.ExternalAccessoryManagement;
 using Xamarin.Essentials;
 using Fragment = AndroidX.Fragment.App.Fragment;
 using LSPay.Factory.Droid;
@@ -310,7 +309,7 @@ namespace SytaNia.Activities.Settings
             }
         }
 
-        private async void SetFromConfig(PaymentService paymentService, DataModels.SettingType type, object value)
+        private async void SetFromConfig(PaymentService paymentService, SettingType type, object value)
         {
             try
             {
@@ -423,11 +422,11 @@ namespace SytaNia.Activities.Settings
             {
                 return;
             }
-            for (var z = 0; z < grantResults.Length; z++)
+            for (var i = 0; i < grantResults.Length; i++)
             {
-                if (grantResults[z] == Permission.Denied)
+                if (grantResults[i] == Permission.Denied)
                 {
-                    if (ActivityCompat.ShouldShowRequestPermissionRationale(Activity, permissions[z]))
+                    if (ActivityCompat.ShouldShowRequestPermissionRationale(Activity, permissions[i]))
                     {
                         Android.App.AlertDialog.Builder alert = new Android.App.AlertDialog.Builder(Activity);
                         alert.SetMessage(Resource.String.CameraStoragePermissionNeeded);
@@ -476,7 +475,7 @@ namespace SytaNia.Activities.Settings
             {
                 Url = PreferenceUtils.GetUrl(Context),
                 UserName = PreferenceUtils.GetString(Context, "User", ""),
-                EftSelectedDevice = ((int)paymentService.GetPaymentServiceProvider()),
+                EftSelectedDevice = (int)paymentService.GetPaymentServiceProvider(),
                 EftApiKey = settings.FirstOrDefault(x => x.Key == SettingType.ApiKey && !x.SensitiveData)?.Value.ToString(),
                 EftConnection = settings.FirstOrDefault(x => x.Key == SettingType.Connection && !x.SensitiveData)?.Value.ToString(),
                 EftEnvironment = settings.FirstOrDefault(x => x.Key == SettingType.Environment && !x.SensitiveData)?.Value.ToString(),
@@ -497,11 +496,11 @@ namespace SytaNia.Activities.Settings
                 EftTimeout = settings.FirstOrDefault(x => x.Key == SettingType.Timeout && !x.SensitiveData)?.Value.ToString(),
                 EftUserFieldOnReceipt = settings.FirstOrDefault(x => x.Key == SettingType.UserFieldOnReceipt && !x.SensitiveData)?.Value.ToString(),
                 EftVersion = settings.FirstOrDefault(x => x.Key == SettingType.Version && !x.SensitiveData)?.Value.ToString(),
-                PrinterModel = PreferenceUtils.GetInt(Context, "PrinterModel", 0),
+                PrinterModel = PreferenceUtils.GetInt(Context, "PrinterModel", (int)PrinterModels.None),
                 PrinterNetworkAddress = PreferenceUtils.GetString(Context, "PrinterIpAddress", ""),
-                PrinterLanguage = PreferenceUtils.GetInt(Context, "PrinterLanguage", 0),
+                PrinterLanguage = PreferenceUtils.GetInt(Context, "PrinterLanguage", (int)PrinterLanguages.None),
                 PrinterPrintWidth = PreferenceUtils.GetInt(Context, "PrinterPrintWidth", 0),
-                PrinterSelectedDevice = PreferenceUtils.GetInt(Context, "SelectedPrinter", 0)
+                PrinterSelectedDevice = PreferenceUtils.GetInt(Context, "SelectedPrinter", (int)PrinterTypes.None)
             };
 
             using (System.IO.StringWriter writer = new System.IO.StringWriter())
