@@ -1,6 +1,3 @@
-using System.Timers;
-using Newtonsoft.Json;
-using Newtonsoft.Json.Converters;
 
 namespace Domain.DataModel.AppShell.NavObjects
 {

@@ -18,9 +18,9 @@ namespace SytaNia.Activities.Base
 
         public void CheckPhoneOrientation()
         {
-            var IsLandscape = PreferenceUtils.GetBool(this, "LandscapeModeOn", false);
+            var isLandscape = PreferenceUtils.GetBool(this, "LandscapeModeOn", false);
 
-            if (IsLandscape)
+            if (isLandscape)
             {
                 RequestedOrientation = ScreenOrientation.Landscape;
 

@@ -1,7 +1,6 @@
 using Android.App;
 using Android.Content;
 using Android.OS;
-using SytaNia.Activities.Base;
 
 namespace SytaNia.Activities.Base
 {

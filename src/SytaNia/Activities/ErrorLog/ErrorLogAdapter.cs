@@ -67,13 +67,12 @@ namespace SytaNia.Activities.ErrorLog
         public override RecyclerView.ViewHolder OnCreateViewHolder(ViewGroup parent, int viewType)
         {
             var view = ViewUtils.Inflate(LayoutInflater.From(parent.Context), Resource.Layout.error_log_row, parent);
-            var holder = new LogViewHolder(view, (position) =>
+            return new LogViewHolder(view, (position) =>
             {
                 var item = logs[position];
                 if (itemClickedListener != null && item != null)
                     itemClickedListener.Invoke(item);
             });
-            return holder;
         }
 
     }

@@ -27,7 +27,7 @@ namespace SytaNia.Activities.ErrorLog
         private LogType logType;
         private LogService logService;
         private ErrorLogAdapter adapter;
-        private RecyclerView itemLookupRecyclerView;
+        private RecyclerView logRecyclerView;
 
         public static ErrorLogFragment NewInstance()
         {
@@ -46,12 +46,12 @@ namespace SytaNia.Activities.ErrorLog
             HasOptionsMenu = true;
 
             var view = ViewUtils.Inflate(inflater, Resource.Layout.error_log_fragment, null);
-            itemLookupRecyclerView = view.FindViewById<RecyclerView>(Resource.Id.logRecyclerView);
-            itemLookupRecyclerView.SetLayoutManager(new LinearLayoutManager(Activity));
-            itemLookupRecyclerView.HasFixedSize = true;
-            itemLookupRecyclerView.AddItemDecoration(new DefaultItemDecoration(Activity));
+            logRecyclerView = view.FindViewById<RecyclerView>(Resource.Id.logRecyclerView);
+            logRecyclerView.SetLayoutManager(new LinearLayoutManager(Activity));
+            logRecyclerView.HasFixedSize = true;
+            logRecyclerView.AddItemDecoration(new DefaultItemDecoration(Activity));
             adapter = new ErrorLogAdapter(ItemClicked);
-            itemLookupRecyclerView.SetAdapter(adapter);
+            logRecyclerView.SetAdapter(adapter);
 
             LoadLogs();
 
@@ -172,10 +172,10 @@ namespace SytaNia.Activities.ErrorLog
             string filename = System.IO.Path.Combine(docsFolder.Path, "MelriVikMobilePos.db3");
             var email = new Intent(Intent.ActionSend);
             var file = new Java.IO.File(filename);
-            var path = FileProvider.GetUriForFile(Activity, "com.melrivik.appshell", file);
+            var uri = FileProvider.GetUriForFile(Activity, "com.melrivik.appshell", file);
 
             email.PutExtra(Intent.ExtraSubject, "Logger");
-            email.PutExtra(Intent.ExtraStream, path);
+            email.PutExtra(Intent.ExtraStream, uri);
             email.SetType("message/rfc822");
             var chooser = Intent.CreateChooser(email, "Send mail...");
             chooser.SetFlags(ActivityFlags.GrantReadUriPermission);
@@ -194,11 +194,11 @@ namespace SytaNia.Activities.ErrorLog
             var email = new Intent(Intent.ActionSend);
             var file = new Java.IO.File(filename);
             file.SetReadable(true, false);
-            var path = FileProvider.GetUriForFile(Activity, "com.melrivik.appshell", file);
+            var uri = FileProvider.GetUriForFile(Activity, "com.melrivik.appshell", file);
 
 
             email.PutExtra(Intent.ExtraSubject, "Logger");
-            email.PutExtra(Intent.ExtraStream, path);
+            email.PutExtra(Intent.ExtraStream, uri);
             email.SetType("message/rfc822");
             var chooser = Intent.CreateChooser(email, "Send mail...");
             chooser.SetFlags(ActivityFlags.GrantReadUriPermission);
