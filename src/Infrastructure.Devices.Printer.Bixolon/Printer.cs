@@ -9,7 +9,6 @@ using Infrastructure.Devices.Printer.Base;
 using Infrastructure.Devices.Printer.Base.Utils;
 using LSRetail.Omni.Domain.DataModel.Base;
 using LSRetail.Omni.Domain.DataModel.Base.Printer;
-using BixlonApp = Android.App.Application;
 using Environment = System.Environment;
 
 namespace Infrastructure.Devices.Printer.Bixolon
@@ -25,7 +24,7 @@ namespace Infrastructure.Devices.Printer.Bixolon
 
         public Printer() : base()
         {
-            bixolonPrinter = new BixolonPrinter(BixlonApp.Context, new Handler(this), null);
+            bixolonPrinter = new BixolonPrinter(Android.App.Application.Context, new Handler(this), null);
         }
 
         public override async Task<bool> IsConnected()
@@ -79,24 +78,24 @@ namespace Infrastructure.Devices.Printer.Bixolon
         public override Task<bool> Print(PrinterConfig printerConfig, string text, FontType fontType, FontSize fontSize)
         {
             tcs = new TaskCompletionSource<bool>();
-            int alignment = 0;
             int attribute = 0;
+            int size = 0;
 
             
             switch(fontType)
             {
                 case FontType.CharacterA:
-                    alignment = alignment | 1;
+                    attribute = attribute | 1;
                     break;
                 case FontType.CharacterB:
-                    alignment = alignment | 1;
-                    alignment = alignment | 16;
+                    attribute = attribute | 1;
+                    attribute = attribute | 16;
                     break;
                 case FontType.Courier:
-                    alignment = alignment | 0;
+                    attribute = attribute | 0;
                     break;
                 default:
-                    alignment = alignment | 1;
+                    attribute = attribute | 1;
                     break;
             }
 
@@ -104,11 +103,11 @@ namespace Infrastructure.Devices.Printer.Bixolon
             {
                 if(fontSize == FontSize.DoubleSize)
                 {
-                    attribute = attribute | 17;
+                    size = size | 17;
                 }
             }
 
-            bixolonPrinter.PrintText(text + Environment.NewLine, 0, alignment, attribute, true);
+            bixolonPrinter.PrintText(text + Environment.NewLine, 0, attribute, size, true);
             return tcs.Task.TimeoutWithSuccessAfter(500);
         }
 
@@ -173,7 +172,7 @@ namespace Infrastructure.Devices.Printer.Bixolon
                     bixolonPrinter.LineFeed(2, false); // optional
                     return tcs.Task;
 
-                // Not supported by Bixilon
+                // Not supported by Bixolon
                 case BarcodeSystem.Code93:
                 case BarcodeSystem.Itf:
                     throw new BarcodeTypeNotSupportedException();
@@ -198,8 +197,7 @@ namespace Infrastructure.Devices.Printer.Bixolon
         public bool HandleMessage(Message message)
         {
             System.Console.WriteLine("HANDLE MESSAGE: {0}", message.What);
-            int what = message.What;
-            switch (what)
+            switch (message.What)
             {
                 case 1:
                     switch (message.Arg1)

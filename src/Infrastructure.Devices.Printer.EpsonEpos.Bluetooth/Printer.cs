@@ -9,7 +9,7 @@ namespace Infrastructure.Devices.Printer.EpsonEpos.Bluetooth
     {
         public override PrinterConnectionTypes ConnectionType => PrinterConnectionTypes.BLUETOOTH;
 
-        public Printer(Context context, PrinterModels printerModel, PrinterLanguages printerLanguages) : base(context, printerModel, printerLanguages)
+        public Printer(Context context, PrinterModels printerModel, PrinterLanguages printerLanguage) : base(context, printerModel, printerLanguage)
         {
         }
 

@@ -9,8 +9,8 @@ namespace Infrastructure.Devices.Printer.EpsonEpos.Internet
     {
         public override PrinterConnectionTypes ConnectionType => PrinterConnectionTypes.Ethernet;
 
-        public Printer(Context context, PrinterModels printerModel, PrinterLanguages printerLanguages)
-            : base(context, printerModel, printerLanguages)
+        public Printer(Context context, PrinterModels printerModel, PrinterLanguages printerLanguage)
+            : base(context, printerModel, printerLanguage)
         {
 
         }

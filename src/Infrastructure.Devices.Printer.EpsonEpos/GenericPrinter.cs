@@ -52,10 +52,10 @@ namespace Infrastructure.Devices.Printer.EpsonEpos
                 Base.PrinterLanguages.MULTI_LINGUAL
             };
 
-        protected EposPrinter(Context context, PrinterModels printerModel, PrinterLanguages printerLanguages)
+        protected EposPrinter(Context context, PrinterModels printerModel, PrinterLanguages printerLanguage)
         {
             this.printerModel = printerModel;
-            printer = new Com.Epson.Epos2.Printer.Printer(PrinterModelToEposPrinter(printerModel), PrinterLanguageToEposPrinterLanguage(printerLanguages), context);
+            printer = new Com.Epson.Epos2.Printer.Printer(PrinterModelToEposPrinter(printerModel), PrinterLanguageToEposPrinterLanguage(printerLanguage), context);
             printer.SetReceiveEventListener(this);
         }
 
@@ -176,12 +176,12 @@ namespace Infrastructure.Devices.Printer.EpsonEpos
 
         public override Task<bool> PrintBitmap(Bitmap bitmap)
         {
-            var printwidth = GetPrintWidth();
-            var adjustedBitmapHeight = bitmap.Height * printwidth / bitmap.Width;
+            var printWidth = GetPrintWidth();
+            var adjustedBitmapHeight = bitmap.Height * printWidth / bitmap.Width;
 
             printer.AddImage(
-                Bitmap.CreateScaledBitmap(bitmap, printwidth, adjustedBitmapHeight, false), 0, 0,
-                printwidth, adjustedBitmapHeight,
+                Bitmap.CreateScaledBitmap(bitmap, printWidth, adjustedBitmapHeight, false), 0, 0,
+                printWidth, adjustedBitmapHeight,
                 -2, 
                 -2, 
                 -2, 
@@ -290,7 +290,7 @@ namespace Infrastructure.Devices.Printer.EpsonEpos
             }
         }
 
-        public void OnSetPrinterSetting(int p0)
+        public void OnSetPrinterSetting(int code)
         {
         }
 

@@ -17,7 +17,7 @@ namespace Infrastructure.Devices.Printer.LinkOS
     {
         private const string Start = "^XA^POI";
         private const string End = "^XZ";
-        private const string FieldSeperator = "^FS";
+        private const string FieldSeparator = "^FS";
         private const string FieldData = "^FD";
 
         private int printerPrintWidth;
@@ -27,17 +27,17 @@ namespace Infrastructure.Devices.Printer.LinkOS
 
         public override PrinterConnectionTypes ConnectionType => PrinterConnectionTypes.Bluetooth;
         public override bool UsesPrinterWidth => true;
-        public string BluetoothNameSelected { get; set; }
+        public string BluetoothAddressSelected { get; set; }
 
         public Printer(int paperSizeInMillimeters)
         {
             this.paperSizeInMillimeters = paperSizeInMillimeters;
-            BluetoothNameSelected = string.Empty;
+            BluetoothAddressSelected = string.Empty;
         }
 
         public override Task<bool> Connect(string connectionString)
         {
-            BluetoothNameSelected = connectionString;
+            BluetoothAddressSelected = connectionString;
             try
             {
                 OpenPrinterConnection();
@@ -82,9 +82,7 @@ namespace Infrastructure.Devices.Printer.LinkOS
                     connection.Open();
                 }
 
-                var s = await base.PrintReceipt(receipt, true, printerConfig);
-
-                return s;
+                return await base.PrintReceipt(receipt, true, printerConfig);
             }
             finally
             {
@@ -97,9 +95,7 @@ namespace Infrastructure.Devices.Printer.LinkOS
 
         public override async Task<bool> Print(PrinterConfig printerConfig, string text, FontType fontType, FontSize fontSize)
         {
-            var str = GetNormalText(printerConfig, text, fontSize, fontType);
-            var resp = await Print(str);
-            return resp;
+            return await Print(GetNormalText(printerConfig, text, fontSize, fontType));
         }
 
         public override Task<bool> Print(string text)
@@ -161,7 +157,7 @@ namespace Infrastructure.Devices.Printer.LinkOS
             PreCheckPrinterStatus(connection);
             connection.Write(GetBytes(Start + string.Format("^LL{0}^FO0,0", bitmap.Height) + End));
             var printer = ZebraPrinterFactory.GetInstance(connection);
-            ((GraphicsUtil)printer).PrintImage(ZebraImageFactory.GetImage(bitmap), (printerPrintWidth - bitmap.Width) / 2, 0, bitmap.Width, bitmap.Height, false);
+            printer.PrintImage(ZebraImageFactory.GetImage(bitmap), (printerPrintWidth - bitmap.Width) / 2, 0, bitmap.Width, bitmap.Height, false);
             return Task.FromResult(true);
         }
 
@@ -181,9 +177,9 @@ namespace Infrastructure.Devices.Printer.LinkOS
             }
             var res = connection.SendAndWaitForResponse(GetBytes("~HI"), 500, 100, null);
             var s = System.Text.Encoding.UTF8.GetString(res, 0, res.Length);
-            var strarr = s.Split(',');
-            int dotsMillimeters = Convert.ToInt32(strarr[2]);
-            printerPrintWidth = dotsMillimeters * paperSizeInMillimeters;
+            var fields = s.Split(',');
+            int dotsPerMillimeter = Convert.ToInt32(fields[2]);
+            printerPrintWidth = dotsPerMillimeter * paperSizeInMillimeters;
         }
 
         private void CheckPrinterLanguage(Connection connection)
@@ -193,16 +189,16 @@ namespace Infrastructure.Devices.Printer.LinkOS
                 connection.Open();
             }
 
-            var res2 = connection.SendAndWaitForResponse(GetBytes("! U1 getvar \"device.languages\"\r\n"), 500, 100, null);
-            string s = System.Text.Encoding.UTF8.GetString(res2, 0, res2.Length);
+            var languages = connection.SendAndWaitForResponse(GetBytes("! U1 getvar \"device.languages\"\r\n"), 500, 100, null);
+            string s = System.Text.Encoding.UTF8.GetString(languages, 0, languages.Length);
             if (!s.Contains("line_print") && s.Contains("zpl"))
             {
                 return;
             }
 
             connection.Write(GetBytes("! U1 setvar \"device.languages\" \"zpl\"\r\n"));
-            var res = connection.SendAndWaitForResponse(GetBytes("! U1 getvar \"device.languages\"\r\n"), 500, 100, null);
-            s =  System.Text.Encoding.UTF8.GetString(res, 0, res.Length);
+            var languagesAfterSet = connection.SendAndWaitForResponse(GetBytes("! U1 getvar \"device.languages\"\r\n"), 500, 100, null);
+            s =  System.Text.Encoding.UTF8.GetString(languagesAfterSet, 0, languagesAfterSet.Length);
             if (!s.Contains("zpl"))
             {
                 var errorMessage = "Printer language not set. Not a ZPL printer.";
@@ -238,9 +234,7 @@ namespace Infrastructure.Devices.Printer.LinkOS
 
         private byte[] GetBytes(string str)
         {
-            byte[] bytes = new byte[str.Length];
-            bytes = System.Text.Encoding.UTF8.GetBytes(str);
-            return bytes;
+            return System.Text.Encoding.UTF8.GetBytes(str);
         }
 
         private void ConnectToBluetooth(string bluetoothAddress)
@@ -280,7 +274,7 @@ namespace Infrastructure.Devices.Printer.LinkOS
             {
                 if (device == null)
                 {
-                    ConnectToBluetooth(BluetoothNameSelected);
+                    ConnectToBluetooth(BluetoothAddressSelected);
                 }
                 if (connection == null)
                 {
@@ -311,43 +305,41 @@ namespace Infrastructure.Devices.Printer.LinkOS
         private string QRCode(string text)
         {
 
-            string qrCodeWithPorts = "^XA^LL300^FO70,10^BQ,2,10^FDQA," + text + "^FS^XZ";
-
-            return qrCodeWithPorts;
+            return "^XA^LL300^FO70,10^BQ,2,10^FDQA," + text + "^FS^XZ";
         }
 
         private string GetBarcode(string text, BarcodeSystem barcodeSystem, int width, int height)
         {
-            var start = "^FO0,10";
-            var end = string.Empty;
+            var fieldOrigin = "^FO0,10";
+            var labelLength = string.Empty;
             var barcodedata = string.Empty;
-            var x = 0;
+            var barcodeWidth = 0;
             switch (barcodeSystem)
             {
                 case BarcodeSystem.Code39:
                     barcodedata += string.Format("^B3N,N,{0},Y,N", height);
-                    barcodedata += FieldData + text + FieldSeperator;
-                    x = (text.Length * 13 + 26) * width;
-                    end = string.Format("^LL{0}", height + 40);
-                    if (x > printerPrintWidth)
+                    barcodedata += FieldData + text + FieldSeparator;
+                    barcodeWidth = (text.Length * 13 + 26) * width;
+                    labelLength = string.Format("^LL{0}", height + 40);
+                    if (barcodeWidth > printerPrintWidth)
                     {
-                        width = (int)Math.Floor((((double)printerPrintWidth / (double)x) * (double)width));
-                        x = (text.Length * 13 + 26) * width;
+                        width = (int)Math.Floor((((double)printerPrintWidth / barcodeWidth) * width));
+                        barcodeWidth = (text.Length * 13 + 26) * width;
                     }
-                    start = string.Format("^FO{0},10", ((printerPrintWidth - x) / 2));
+                    fieldOrigin = string.Format("^FO{0},10", ((printerPrintWidth - barcodeWidth) / 2));
                     break;
                 case BarcodeSystem.Code128:
                     barcodedata += string.Format("^BCN,{0},Y,N,N", height);
-                    barcodedata += FieldData + text + FieldSeperator;
+                    barcodedata += FieldData + text + FieldSeparator;
                     // more testing showed that Link-OS xml code with more symbols takes more space, so added 11 * text.Length to account for the added symbols
-                    x = (text.Length * 11 + 22 + 11) * width;
-                    end = string.Format("^LL{0}", height + 40);
-                    if (x > printerPrintWidth)
+                    barcodeWidth = (text.Length * 11 + 22 + 11) * width;
+                    labelLength = string.Format("^LL{0}", height + 40);
+                    if (barcodeWidth > printerPrintWidth)
                     {
-                        width = (int)Math.Floor((((double)printerPrintWidth / (double)x) * (double)width));
-                        x = (text.Length * 11 + 22 + 11) * width;
+                        width = (int)Math.Floor((((double)printerPrintWidth / barcodeWidth) * width));
+                        barcodeWidth = (text.Length * 11 + 22 + 11) * width;
                     }
-                    start = string.Format("^FO{0},10", ((printerPrintWidth - x) / 2));
+                    fieldOrigin = string.Format("^FO{0},10", ((printerPrintWidth - barcodeWidth) / 2));
                     break;
                 case BarcodeSystem.Code11:
                 case BarcodeSystem.Code25:
@@ -359,18 +351,18 @@ namespace Infrastructure.Devices.Printer.LinkOS
                 default:
                     break;
             }
-            var p = string.Format("^BY{0},2", width);
+            var moduleWidth = string.Format("^BY{0},2", width);
 
-            return Start + start + p + end + barcodedata + End;
+            return Start + fieldOrigin + moduleWidth + labelLength + barcodedata + End;
         }
 
         private string GetNormalText(PrinterConfig printerConfig, string text, FontSize fontSize, FontType fontType)
         {
 
-            string csF = "^CI28";
-            string llF = "^LL30";
-            string pF = "^FO1,10";
-            string ndF = "^FO2,11";
+            string encoding = "^CI28";
+            string labelLength = "^LL30";
+            string fieldOrigin = "^FO1,10";
+            string boldFieldOrigin = "^FO2,11";
 
 
             if (String.IsNullOrEmpty(text))
@@ -382,84 +374,84 @@ namespace Infrastructure.Devices.Printer.LinkOS
             {
                 if (fontType == FontType.Bold)
                 {
-                    string[] p = FontFromConfig(printerConfig.PrinterBold);
-                    if (p.Length == 3)
+                    string[] fontConfig = FontFromConfig(printerConfig.PrinterBold);
+                    if (fontConfig.Length == 3)
                     {
-                        return "^XA^POI" + @"^CW" + "Z," + p[0]
-                            + @"^FS^XZ" + Start + csF + llF + pF
-                        + @"^AZN," + p[1] + "," + p[2]
-                            + @"^FD" + text + @"^FS" + ndF + @"^AZN," + p[1] + "," + p[2]
+                        return "^XA^POI" + @"^CW" + "Z," + fontConfig[0]
+                            + @"^FS^XZ" + Start + encoding + labelLength + fieldOrigin
+                        + @"^AZN," + fontConfig[1] + "," + fontConfig[2]
+                            + @"^FD" + text + @"^FS" + boldFieldOrigin + @"^AZN," + fontConfig[1] + "," + fontConfig[2]
                             + @"^FD" + text + @"^FS" + End;
                     }
                 }
                 else if (fontSize == FontSize.Normal)
                 {
-                    string[] p = FontFromConfig(printerConfig.PrinterNormal);
-                    if (p.Length == 3)
+                    string[] fontConfig = FontFromConfig(printerConfig.PrinterNormal);
+                    if (fontConfig.Length == 3)
                     {
-                        return "^XA^POI" + @"^CW" + "Z," + p[0]
-                          + @"^FS^XZ" + Start + csF + llF + pF
-                        + @"^AZN," + p[1] + "," + p[2]
+                        return "^XA^POI" + @"^CW" + "Z," + fontConfig[0]
+                          + @"^FS^XZ" + Start + encoding + labelLength + fieldOrigin
+                        + @"^AZN," + fontConfig[1] + "," + fontConfig[2]
                             + @"^FD" + text + @"^FS" + End;
                     }
                 }
                 else if (fontSize == FontSize.Large)
                 {
-                    string[] p = FontFromConfig(printerConfig.PrinterHigh);
-                    if (p.Length == 3)
+                    string[] fontConfig = FontFromConfig(printerConfig.PrinterHigh);
+                    if (fontConfig.Length == 3)
                     {
-                        llF = "^LL40";
-                        return "^XA^POI" + @"^CW" + "Z," + p[0] + @"^FS"
-                             + csF + llF + pF + @"^AZN," + p[1] + "," + p[2]
+                        labelLength = "^LL40";
+                        return "^XA^POI" + @"^CW" + "Z," + fontConfig[0] + @"^FS"
+                             + encoding + labelLength + fieldOrigin + @"^AZN," + fontConfig[1] + "," + fontConfig[2]
                             + @"^FD" + text + @"^FS" + End;
                     }
                 }
             }
-            var f = string.Empty;
+            var font = string.Empty;
             if (printerPrintWidth >= 576)
             {
                 if (fontSize == FontSize.Bold)
                 {
-                    f = @"^AAN,2,2";
-                    llF = "^LL30";
+                    font = @"^AAN,2,2";
+                    labelLength = "^LL30";
                 }
                 else if (fontSize == FontSize.Normal)
                 {
-                    f = @"^AAN,15,12";
-                    llF = "^LL30";
+                    font = @"^AAN,15,12";
+                    labelLength = "^LL30";
                 }
                 else if (fontSize == FontSize.Large)
                 {
-                    f = @"^AAN,0,20";
-                    llF = "^LL40";
+                    font = @"^AAN,0,20";
+                    labelLength = "^LL40";
                 }
             }
             else
             {
                 if (fontSize == FontSize.Bold)
                 {
-                    f = @"^AAN,10,6";
-                    llF = "^LL30";
+                    font = @"^AAN,10,6";
+                    labelLength = "^LL30";
                 }
                 else if (fontSize == FontSize.Normal)
                 {
-                    f = @"^AB,N";
-                    llF = "^LL30";
+                    font = @"^AB,N";
+                    labelLength = "^LL30";
                 }
                 else if (fontSize == FontSize.Large)
                 {
-                    f = @"^AF,N,8,8";
-                    llF = "^LL40";
+                    font = @"^AF,N,8,8";
+                    labelLength = "^LL40";
                 }
             }
 
             if (fontType == FontType.Bold)
             {
-                return Start + llF + pF + f + @"^FD" + text + @"^FS" + ndF + f + @"^FD" + text + @"^FS" + End;
+                return Start + labelLength + fieldOrigin + font + @"^FD" + text + @"^FS" + boldFieldOrigin + font + @"^FD" + text + @"^FS" + End;
             }
             if (fontType == FontType.Normal || fontType == FontType.Reverse)
             {
-                return Start + csF + llF + pF + f + @"^FD" + text + @"^FS" + End;
+                return Start + encoding + labelLength + fieldOrigin + font + @"^FD" + text + @"^FS" + End;
             }
 
             return string.Empty;

@@ -100,20 +100,20 @@ namespace Infrastructure.Devices.Printer.PedPrinter
             try
             {
                 MultiFormatWriter writer = new MultiFormatWriter();
-                BarcodeFormat didBarcodeFormatDo;
+                BarcodeFormat barcodeFormat;
                 if (barcodeSystem == BarcodeSystem.Code128)
                 {
-                    didBarcodeFormatDo = BarcodeFormat.CODE_128;
+                    barcodeFormat = BarcodeFormat.CODE_128;
                 }
                 else if (barcodeSystem == BarcodeSystem.Code39)
                 {
-                    didBarcodeFormatDo = BarcodeFormat.CODE_39;
+                    barcodeFormat = BarcodeFormat.CODE_39;
                 }
                 else
                 {
                     throw new BarcodeInvalidException(barcodeSystem.ToString());
                 }
-                var bitMatrix = writer.encode(data, didBarcodeFormatDo, 400, 50);
+                var bitMatrix = writer.encode(data, barcodeFormat, 400, 50);
                 Bitmap bitmap = Bitmap.CreateBitmap(bitMatrix.Width, bitMatrix.Height, Bitmap.Config.Rgb565);
                 for (int x = 0; x < bitMatrix.Width; x++)
                 {

@@ -90,33 +90,33 @@ namespace Infrastructure.Devices.Printer.ZQ110
 		{
 			this.tcs = new TaskCompletionSource<bool>();
 
-			int alignment = 0;
 			int attribute = 0;
+			int size = 0;
 
 			// force fonts even if printer doesn't have it
 			switch (fontType)
 			{
 				case FontType.FontA:
-					alignment |= 1;
+					attribute |= 1;
 					break;
 				case FontType.FontB:
-					alignment |= 1;
-					alignment |= 16;
+					attribute |= 1;
+					attribute |= 16;
 					break;
 				case FontType.OCRFont:
-					alignment |= 0;
+					attribute |= 0;
 					break;
 				default:
-					alignment |= 1;
+					attribute |= 1;
 					break;
 			}
 
 			if (fontSize == FontSize.Small)
 			{
-				attribute |= 17;
+				size |= 17;
 			}
 
-			bixolonPrinter.PrintText(text + Environment.NewLine, 0, alignment, attribute, true);
+			bixolonPrinter.PrintText(text + Environment.NewLine, 0, attribute, size, true);
 
 			//HACK because we cannot catch the MESSAGE_WRITE_COMPLETED using an interface for SendMessage. we know it's completed when message is forwarded on to View
 			return this.tcs.Task.TimeoutWithSuccessAfter(500);
@@ -216,8 +216,7 @@ namespace Infrastructure.Devices.Printer.ZQ110
 
 		public bool HandleMessage(Message message)
 		{
-			int what = message.What;
-			switch (what)
+			switch (message.What)
 			{
 				case 1:
 					switch (message.Arg1)

@@ -1,5 +1,5 @@
 #pragma warning disable 1591
-namespace Infrastructure.Devices.Printer.Bixilon {
+namespace Infrastructure.Devices.Printer.Bixolon {
 	
 	
 		[System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Android.Build.Tasks", "1.0.0.0")]
