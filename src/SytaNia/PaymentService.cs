@@ -40,7 +40,7 @@ namespace SytaNia
 
         public event EventHandler<ConnectionStatus> OnConnectionChanged;
         public event BarcodeScannedEventHandler OnBarcodeScanned;
-        public delegate void ProgressUpdateEventHandler(string code);
+        public delegate void ProgressUpdateEventHandler(string message);
         public event ProgressUpdateEventHandler OnProgressUpdate;
         public event EventHandler<string> PairEvent;
 
@@ -461,7 +461,7 @@ namespace SytaNia
             }
             catch (Exception exception)
             {
-                if (exception is EAException && ((EAException)exception).ErrorCode == EAException.EAErrorCode.ConnectionInterupted)
+                if (exception is EAException eaException && eaException.ErrorCode == EAException.EAErrorCode.ConnectionInterupted)
                 {
                     LogService.Log(LogLevel.Error, $"PaymentService.PurchaseAsync() - PurchaseAsync failed: \n ConnectionInterupted");
                 }
@@ -586,7 +586,7 @@ namespace SytaNia
             }
             catch (Exception exception)
             {
-                if (exception is EAException && ((EAException)exception).ErrorCode == EAException.EAErrorCode.ConnectionInterupted)
+                if (exception is EAException eaException && eaException.ErrorCode == EAException.EAErrorCode.ConnectionInterupted)
                 {
                     LogService.Log(LogLevel.Error, $"PaymentService.VoidAsync() - VoidAsync failed: \n ConnectionInterupted");
                 }
@@ -693,7 +693,7 @@ namespace SytaNia
             }
             catch (Exception exception)
             {
-                if (exception is EAException && ((EAException)exception).ErrorCode == EAException.EAErrorCode.ConnectionInterupted)
+                if (exception is EAException eaException && eaException.ErrorCode == EAException.EAErrorCode.ConnectionInterupted)
                 {
                     LogService.Log(LogLevel.Error, $"PaymentService.RefundAsync() - RefundAsync failed: \n ConnectionInterupted");
                 }

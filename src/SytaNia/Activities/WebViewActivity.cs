@@ -269,12 +269,12 @@ namespace SytaNia.Activities
             }
         }
 
-        private void ProgressUpdateReceived(String code)
+        private void ProgressUpdateReceived(String message)
         {
             this.RunOnUiThread(() =>
             {
                 centralView.WebView.EvaluateJavascript(
-                    "javascript:window.SytaNiaWebPOS.onEFTData('###SYTANIA', " + JsonConvert.SerializeObject(code ?? string.Empty) + ")", null);
+                    "javascript:window.SytaNiaWebPOS.onEFTData('###SYTANIA', " + JsonConvert.SerializeObject(message ?? string.Empty) + ")", null);
             });
         }
 

@@ -979,11 +979,11 @@ namespace SytaNia.Activities.Settings
             await dialog.Show();
         }
 
-        private void OnProgressUpdate(object sender, string e)
+        private void OnProgressUpdate(object sender, string message)
         {
             if (progressDialog != null)
             {
-                progressDialog.SetMessage(e);
+                progressDialog.SetMessage(message);
             }
         }
 
