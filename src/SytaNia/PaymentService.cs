@@ -467,7 +467,7 @@ namespace SytaNia
                 }
 
                 LogService.Log(LogLevel.Error, $"PaymentService.PurchaseAsync() - PurchaseAsync failed: \n {exception.Message}");
-                return null;
+                transactionResponse = null;
             }
 
             if (ped is ISession session1)
@@ -539,7 +539,7 @@ namespace SytaNia
         {
             var amountBreakdown = this.ConvertToLSPayAmountBreakdown(navAmountBreakdown);
 
-            var voidRequest = new VoidRequest { TransactionId = Guid.NewGuid().ToString() };
+            var voidRequest = new VoidRequest { TransactionId = String.IsNullOrEmpty(clientId) ? Guid.NewGuid().ToString() : clientId };
             voidRequest.OriginalIds.EFTTransactionId = eftTransactionId;
             voidRequest.TenderType = (TenderType)tenderType;
             voidRequest.AmountBreakdown = amountBreakdown;
@@ -592,7 +592,7 @@ namespace SytaNia
                 }
 
                 LogService.Log(LogLevel.Error, $"PaymentService.VoidAsync() - VoidAsync failed: \n {exception.Message}");
-                return null;
+                transactionResponse = null;
             }
             
             if (ped is ISession session1)
@@ -699,7 +699,7 @@ namespace SytaNia
                 }
 
                 LogService.Log(LogLevel.Error, $"PaymentService.RefundAsync() - RefundAsync failed: \n {exception.Message}");
-                return null;
+                transactionResponse = null;
             }
             
             if (ped is ISession session1)
@@ -755,6 +755,7 @@ namespace SytaNia
                     catch (Exception e)
                     {
                         LogService.Log(LogLevel.Error, $"PaymentService.GetLastTransactionAsync() - StartSessionAsync failed: \n {e.Message}");
+                        ped.ProgressUpdate -= this.ProgressUpdateReceived;
                         return null;
                     }
                 }

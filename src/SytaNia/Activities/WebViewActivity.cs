@@ -354,7 +354,10 @@ namespace SytaNia.Activities
                     folder = name.Substring(0, lastIndex);
                 }
 
-                this.WriteInInternalMemory(fileName, folder, data, out absolutePath);
+                if (this.WriteInInternalMemory(fileName, folder, data, out absolutePath) != 0)
+                {
+                    absolutePath = string.Empty;
+                }
             }
 
             return absolutePath;
@@ -435,7 +438,7 @@ namespace SytaNia.Activities
 
                 if (stream != null)
                 {
-                    using (var reader = new StreamReader(this.Assets.Open(name)))
+                    using (var reader = new StreamReader(stream))
                     {
                         using (MemoryStream ms = new MemoryStream())
                         {
@@ -604,12 +607,15 @@ namespace SytaNia.Activities
             [JavascriptInterface]
             public void ShowAlertDialog()
             {
-                AlertDialog.Builder dialog = new AlertDialog.Builder(this.context);
-                AlertDialog alert = dialog.Create();
-                alert.SetTitle("Title");
-                alert.SetMessage("Simple Alert");
-                alert.SetButton("Ok", (sender, e) => { });
-                alert.Show();
+                ((Activity)context).RunOnUiThread(() =>
+                {
+                    AlertDialog.Builder dialog = new AlertDialog.Builder(this.context);
+                    AlertDialog alert = dialog.Create();
+                    alert.SetTitle("Title");
+                    alert.SetMessage("Simple Alert");
+                    alert.SetButton("Ok", (sender, e) => { });
+                    alert.Show();
+                });
             }
 
             [Export]

@@ -119,7 +119,7 @@ namespace SytaNia.Services
             }
             catch (Exception e)
             {
-                LogService.Log(LogLevel.Error, "Could not  print: " + e?.ToString() != null ? e.Message : "");
+                LogService.Log(LogLevel.Error, "Could not  print: " + (e?.ToString() != null ? e.Message : ""));
                 return new PrintResult() { PrintSuccess = false, Message = "Print error: " + (e?.Message ?? "Unspecified print error") };
             }
         }

@@ -23,7 +23,7 @@ namespace SytaNia.Activities.ErrorLog
 {
     public class ErrorLogFragment : Fragment, PopupMenu.IOnMenuItemClickListener
     {
-        private List<Log> logs;
+        private List<Log> logs = new List<Log>();
         private LogType logType;
         private LogService logService;
         private ErrorLogAdapter adapter;

@@ -120,13 +120,12 @@ namespace SytaNia.Activities.Settings
                     {
                         using (var reader = new StreamReader(file))
                         {
-                            configFound = true;
-
                             try
                             {
                                 var serializer = new XmlSerializer(typeof(SettingsConfig));
                                 var configLoaded = (SettingsConfig)serializer.Deserialize(reader);
                                 SelectFromConfig(config, configLoaded);
+                                configFound = true;
                             }
                             catch (System.Exception ex)
                             {
@@ -371,7 +370,7 @@ namespace SytaNia.Activities.Settings
                 SettingsConfig config = new SettingsConfig();
                 var content = string.Empty;
 
-                var pfd = Activity.ContentResolver.OpenFileDescriptor(data.Data, "r");
+                using var pfd = Activity.ContentResolver.OpenFileDescriptor(data.Data, "r");
                 var fd = pfd.FileDescriptor;
                 using (var fr = new FileReader(fd))
                 using (var br = new BufferedReader(fr))
@@ -389,6 +388,7 @@ namespace SytaNia.Activities.Settings
                     {
                         var configLoaded = (SettingsConfig)serializer.Deserialize(reader);
                         SelectFromConfig(config, configLoaded);
+                        ProcessConfig(config);
                     }
                 }
                 catch (System.Exception)
@@ -397,7 +397,6 @@ namespace SytaNia.Activities.Settings
                     dialog.SetMessage(Resource.String.CouldNotOpenConfig);
                     await dialog.Show();
                 }
-                ProcessConfig(config);
             }
 
             base.OnActivityResult(requestCode, resultCode, data); //super
