@@ -37,6 +37,12 @@ namespace Infrastructure.Devices.Printer.LinkOS
 
         public override Task<bool> Connect(string connectionString)
         {
+            if (BluetoothAddressSelected != connectionString)
+            {
+                ClosePrinterConnection();
+                device = null;
+                connection = null;
+            }
             BluetoothAddressSelected = connectionString;
             try
             {
@@ -82,11 +88,11 @@ namespace Infrastructure.Devices.Printer.LinkOS
                     connection.Open();
                 }
 
-                return await base.PrintReceipt(receipt, true, printerConfig);
+                return await base.PrintReceipt(receipt, allowDisconnect, printerConfig);
             }
             finally
             {
-                if (connection.Connected)
+                if (allowDisconnect && connection != null && connection.Connected)
                 {
                     connection.Close();
                 }
