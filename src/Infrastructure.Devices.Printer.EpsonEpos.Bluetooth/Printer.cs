@@ -15,10 +15,10 @@ namespace Infrastructure.Devices.Printer.EpsonEpos.Bluetooth
 
         public override Task<bool> Connect(string connectionString)
         {
-            base.Connect(connectionString);
             try
             {
                 printer.Connect("BT:" + connectionString, -2);
+                base.Connect(connectionString);
                 return Task.FromResult(true);
             }
             catch (Exception)

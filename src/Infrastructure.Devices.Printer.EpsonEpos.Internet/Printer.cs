@@ -17,11 +17,10 @@ namespace Infrastructure.Devices.Printer.EpsonEpos.Internet
 
         public override Task<bool> Connect(string connectionString)
         {
-            base.Connect(connectionString);
-
             try
             {
                 printer.Connect("TCP:" + connectionString, -2);
+                base.Connect(connectionString);
                 return Task.FromResult(true);
             }
             catch (Exception)

@@ -215,6 +215,7 @@ namespace Infrastructure.Devices.Printer.EpsonEpos
             await base.PrintReceipt(receipt, true, printerConfig);
           
             printer.BeginTransaction();
+            tcs = new TaskCompletionSource<bool>();
 
             try
             {
@@ -235,7 +236,6 @@ namespace Infrastructure.Devices.Printer.EpsonEpos
                 printer.EndTransaction();
                 return false;
             }
-            tcs = new TaskCompletionSource<bool>();
             return await tcs.Task;
         }
 

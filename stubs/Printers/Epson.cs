@@ -42,7 +42,6 @@ namespace Com.Epson.Epos2.Printer
     {
         private readonly List<string> commands = new List<string>();
         private IReceiveListener receiveListener;
-        private IPrinterSettingListener settingListener;
         private Device device;
         private bool inTransaction;
 
@@ -61,8 +60,15 @@ namespace Com.Epson.Epos2.Printer
 
         public void SetReceiveEventListener(IReceiveListener listener) => receiveListener = listener;
 
-        // Asks for the paper width (type 0); the printer answers once it is connected.
-        public void GetPrinterSetting(int timeout, int type, IPrinterSettingListener listener) => settingListener = listener;
+        // Asks the connected printer for its paper width (type 0); a printer that is not connected can't be asked.
+        public void GetPrinterSetting(int timeout, int type, IPrinterSettingListener listener)
+        {
+            if (device == null)
+            {
+                throw new Epos2Exception("ERR_CONNECT");
+            }
+            listener.OnGetPrinterSetting(0, type, device.PaperWidthMm == 58 ? 2 : device.PaperWidthMm == 60 ? 3 : 6);
+        }
 
         public void Connect(string target, int timeout)
         {
@@ -72,8 +78,6 @@ namespace Com.Epson.Epos2.Printer
             {
                 throw new Epos2Exception("ERR_CONNECT " + target);
             }
-            settingListener?.OnGetPrinterSetting(0, 0, device.PaperWidthMm == 58 ? 2 : device.PaperWidthMm == 60 ? 3 : 6);
-            settingListener = null;
         }
 
         public void Disconnect() => device = null;
