@@ -188,6 +188,11 @@ namespace Infrastructure.Devices.Printer.Bixolon
             return tcs.Task;
         }
 
+        protected override bool ValidateBarcodeType(BarcodeSystem bcType)
+        {
+            return base.ValidateBarcodeType(bcType) || bcType == BarcodeSystem.Ean8 || bcType == BarcodeSystem.UpcE || bcType == BarcodeSystem.Pdf417;
+        }
+
         public override Task<bool> PrintLineFeed()
         {
             bixolonPrinter.LineFeed(4, false); // optional

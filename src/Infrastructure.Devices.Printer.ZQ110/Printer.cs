@@ -207,6 +207,11 @@ namespace Infrastructure.Devices.Printer.ZQ110
 			return this.tcs.Task.TimeoutAfter(5000);
 		}
 
+		protected override bool ValidateBarcodeType(BarcodeSystem bcType)
+		{
+			return base.ValidateBarcodeType(bcType) || bcType == BarcodeSystem.EAN8 || bcType == BarcodeSystem.Codabar || bcType == BarcodeSystem.PDF417 || bcType == BarcodeSystem.QR;
+		}
+
 		public override Task<bool> PrintLineFeed()
 		{
 			bixolonPrinter.LineFeed(4, false);
