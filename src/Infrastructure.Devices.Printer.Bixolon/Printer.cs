@@ -55,7 +55,7 @@ namespace Infrastructure.Devices.Printer.Bixolon
                     throw new BluetoothException("Bluetooth adapter is not enabled.");
                 }
 
-                var device = blueAdapter.BondedDevices.FirstOrDefault(x => x.Name.Contains("SPP"));
+                var device = blueAdapter.BondedDevices.FirstOrDefault(x => x.Name != null && x.Name.Contains("SPP"));
                 if (device == null)
                 {
                     throw new BluetoothException("Named device not found.");

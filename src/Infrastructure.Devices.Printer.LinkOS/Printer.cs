@@ -258,7 +258,7 @@ namespace Infrastructure.Devices.Printer.LinkOS
 
             if (string.IsNullOrEmpty(bluetoothAddress))
             {
-                device = adapter.BondedDevices.FirstOrDefault(x => x.Name.Contains("XXRAJ"));
+                device = adapter.BondedDevices.FirstOrDefault(x => x.Name != null && x.Name.Contains("XXRAJ"));
                 if (device == null)
                 {
                     throw new BluetoothException("Named device not found.");

@@ -62,7 +62,7 @@ namespace Infrastructure.Devices.Printer.ZQ110
 				{
 					throw new BluetoothException("Bluetooth adapter is not enabled.");
 				}
-				BluetoothDevice device = defaultAdapter.BondedDevices.FirstOrDefault(x => x.Name.Contains("XXZN15") || x.Name.Contains("ZQ110"));
+				BluetoothDevice device = defaultAdapter.BondedDevices.FirstOrDefault(x => x.Name != null && (x.Name.Contains("XXZN15") || x.Name.Contains("ZQ110")));
 				if (device == null)
 				{
 					throw new BluetoothException("Named device not found.");
